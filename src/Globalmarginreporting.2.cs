@@ -6,6 +6,46 @@ namespace globalmarginreporting
     {
         private sealed partial class ReportRequest
         {
+            // Each field has the type of the parameter it is passed to.
+            internal globalmargin Reporter;
+            internal Ldcommon.ldclasslibrary Library;
+            internal DateTime Date;
+            internal int Mode;
+            internal string Market;
+            internal string Currency;
+            internal string Segment;
+            internal string Scope;
+            internal DateTime Period;
+            internal DateTime StartDate;
+            internal int Level;
+            internal string Remark;
+            internal string Note;
+            internal int Sequence;
+            internal DateTime ValueDate;
+            internal DateTime DueDate;
+            internal string Code;
+            internal int Year;
+            internal string Label;
+            internal string ReportName;
+            internal string Unit;
+            internal string Title;
+            internal string Company;
+            internal string Description;
+            internal string Account;
+            internal int Rows;
+            internal int PageSize;
+            internal int Page;
+            internal int Depth;
+            internal DateTime EndDate;
+            internal DateTime CreatedAt;
+            internal int Flags;
+            internal int Version;
+            internal int Limit;
+            internal int Offset;
+            internal DateTime FromDate;
+            internal DateTime LedgerStart;
+            internal int Cutoff;
+
             internal void RunBentopool()
             {
                 // Arguments are positional, so they must stay in the order Reporter.Bentopool

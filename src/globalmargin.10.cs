@@ -6,11 +6,10 @@ using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
 using Microsoft.VisualBasic;
 using BLL;
-using LdAddon;
 
 namespace globalmarginreporting
 {
-	public class globalmargin: BllDisposable
+	public partial class globalmargin: BllDisposable
 	{
 		public bool globalmarginsave(ldclasslibrary loLdcommon, DateTime tdTransactiondate, string tcXmlmarginfile, string tcMarginbreakupXmlfile, string tcFilepath, ldclasslibrary loLdAddon)
 		{

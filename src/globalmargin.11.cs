@@ -15,7 +15,7 @@ namespace globalmarginreporting
     /// <summary>
     /// globalmargin business values
     /// </summary>
-    public class globalmargin : BLL.BllDisposable
+    public partial class globalmargin : BLL.BllDisposable
     {
         /// <summary>
         /// btstcalc

@@ -12,10 +12,9 @@ using System.Text.RegularExpressions;
 // namespace pemanggil
 namespace globalmarginreporting
 {
-    public class globalmargin : BllDisposable
+    public partial class globalmargin : BllDisposable
 
     {
-        public DataTable tblCuspapledge;
 
         /// <summary>
         /// Builds the collateral query for the firm in loLdcommon, fills a local table and

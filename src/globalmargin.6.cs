@@ -16,13 +16,12 @@ namespace globalmarginreporting
 {
     public partial class globalmargin : BLL.BllDisposable
     {
-        public DataTable tblLedger; //--14-12-23
 
 
         /// <summary>
         /// Fills tblLedger for the firm and financial year held in loLdcommon. tnNetMtmcredit 0 and
         /// non-zero pick different query branches, tnExcludeSebimtf 1 adds one more filter, and
-        /// tnDatasessionid is passed on to ConvertLedgerText. Failures are caught and logged here,
+        /// tnDatasessionid is passed on to TranslateText. Failures are caught and logged here,
         /// not rethrown, so on failure tblLedger keeps whatever it held before.
         /// </summary>
         public void DetailedLedger(Ldcommon.ldclasslibrary loLdcommon, DateTime tdFinancedate, DateTime tdMtmFinancedate,
@@ -248,13 +247,13 @@ namespace globalmarginreporting
                         if (Convert.ToInt32(ltblLedger.Rows[lnRowindex]["NLEDGER_ID"]) != -1)
                         {
                             // Only ledger id 1 sends its four text fields through
-                            // ConvertLedgerText. Every other id copies them unchanged.
+                            // TranslateText. Every other id copies them unchanged.
                             if (Convert.ToInt32(ltblLedger.Rows[lnRowindex]["NLEDGER_ID"]) == 1)
                             {
-                                lcOffsetid = ConvertLedgerText(ltblLedger.Rows[lnRowindex][lmz.A128283].ToString(), tnDatasessionid, loLdcommon);
-                                lcReferenceno = ConvertLedgerText(ltblLedger.Rows[lnRowindex][lmz.A128304].ToString(), tnDatasessionid, loLdcommon);
-                                lcNarration = ConvertLedgerText(ltblLedger.Rows[lnRowindex][lmz.A128325].ToString(), tnDatasessionid, loLdcommon);
-                                lcTranvchid = ConvertLedgerText(ltblLedger.Rows[lnRowindex][lmz.A128346].ToString(), tnDatasessionid, loLdcommon);
+                                lcOffsetid = TranslateText(ltblLedger.Rows[lnRowindex][lmz.A128283].ToString(), tnDatasessionid, loLdcommon);
+                                lcReferenceno = TranslateText(ltblLedger.Rows[lnRowindex][lmz.A128304].ToString(), tnDatasessionid, loLdcommon);
+                                lcNarration = TranslateText(ltblLedger.Rows[lnRowindex][lmz.A128325].ToString(), tnDatasessionid, loLdcommon);
+                                lcTranvchid = TranslateText(ltblLedger.Rows[lnRowindex][lmz.A128346].ToString(), tnDatasessionid, loLdcommon);
                             }
                             else
                             {

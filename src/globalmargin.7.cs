@@ -10,7 +10,6 @@ namespace globalmarginreporting
 {
 	public partial class globalmargin : BLL.BllDisposable
 	{
-		public DataTable tblLedger2;
 
 		#region Public methods
 
@@ -178,7 +177,7 @@ namespace globalmarginreporting
 				lcValue4 = "";
 
 				// EXPENSE1 is set only for rows with a non-blank EXPENSE and an expense id other
-				// than -1. Id 1 resolves each part through GetRuleValue, and other ids use the raw
+				// than -1. Id 1 resolves each part through TranslateText, and other ids use the raw
 				// text. HEAD4 is never part of the combined value.
 				for (int liRetcnt = 0; liRetcnt <= loData.Rows.Count - 1; liRetcnt++)
 				{
@@ -188,10 +187,10 @@ namespace globalmarginreporting
 						{
 							if (Convert.ToInt32(loData.Rows[liRetcnt]["DPEXP_EXPNSEID"]) == 1)
 							{
-								lcValue = GetRuleValue(loData.Rows[liRetcnt]["EXPENSE"].ToString(), tnDatasessionid, loLdcommon);
-								lcValue2 = GetRuleValue(loData.Rows[liRetcnt]["HEAD"].ToString(), tnDatasessionid, loLdcommon);
-								lcValue3 = GetRuleValue(loData.Rows[liRetcnt]["HEAD2"].ToString(), tnDatasessionid, loLdcommon);
-								lcValue4 = GetRuleValue(loData.Rows[liRetcnt]["HEAD3"].ToString(), tnDatasessionid, loLdcommon);
+								lcValue = TranslateText(loData.Rows[liRetcnt]["EXPENSE"].ToString(), tnDatasessionid, loLdcommon);
+								lcValue2 = TranslateText(loData.Rows[liRetcnt]["HEAD"].ToString(), tnDatasessionid, loLdcommon);
+								lcValue3 = TranslateText(loData.Rows[liRetcnt]["HEAD2"].ToString(), tnDatasessionid, loLdcommon);
+								lcValue4 = TranslateText(loData.Rows[liRetcnt]["HEAD3"].ToString(), tnDatasessionid, loLdcommon);
 							}
 							else
 							{

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Microsoft.VisualBasic;
 using Oracle.ManagedDataAccess.Client;
-using initconnect;
 using Ldcommon;
 using globalmarginreporting;
 
@@ -10,7 +9,6 @@ namespace globalmarginreporting
 {
 public partial class globalmargin : BLL.BllDisposable
 	{
-		public DataTable tblPeakLedger;
 		public void PeakLedger(ldclasslibrary loLdcommon, DateTime tdTransactiondate, int tnDatasessionid, int tnExcludeSebimtf)
 		{
 			// A closed connection only sets the error message here; execution still carries on,
@@ -213,14 +211,14 @@ public partial class globalmargin : BLL.BllDisposable
 								if (Convert.ToInt32(withBlock.Rows[i]["fincriteriaindex"]) != -1)
 								{
 									// Index 1 marks the four range values as encrypted, so each is
-									// passed through decrypt with the session id; any other index
+									// passed through TranslateText with the session id; any other index
 									// uses the stored values as they are.
 									if (Convert.ToInt32(withBlock.Rows[i]["fincriteriaindex"]) == 1)
 									{
-										lcFrom = decrypt(withBlock.Rows[i]["FROMLEDGER"].ToString(), tnDatasessionid, loLdcommon);
-										lcTo = decrypt(withBlock.Rows[i]["TOLEDGER"].ToString(), tnDatasessionid, loLdcommon);
-										lcSlnoFrom = decrypt(withBlock.Rows[i]["FSLNO"].ToString(), tnDatasessionid, loLdcommon);
-										lcSlnoTo = decrypt(withBlock.Rows[i]["TSLNO"].ToString(), tnDatasessionid, loLdcommon);
+										lcFrom = TranslateText(withBlock.Rows[i]["FROMLEDGER"].ToString(), tnDatasessionid, loLdcommon);
+										lcTo = TranslateText(withBlock.Rows[i]["TOLEDGER"].ToString(), tnDatasessionid, loLdcommon);
+										lcSlnoFrom = TranslateText(withBlock.Rows[i]["FSLNO"].ToString(), tnDatasessionid, loLdcommon);
+										lcSlnoTo = TranslateText(withBlock.Rows[i]["TSLNO"].ToString(), tnDatasessionid, loLdcommon);
 									}
 									else
 									{

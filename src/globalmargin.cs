@@ -1,6 +1,5 @@
 namespace globalmarginreporting {
     using BLL;
-    using DMLLIB;
     using Microsoft.VisualBasic;
     using System.Data;
     using System.Dynamic;

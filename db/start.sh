@@ -33,8 +33,9 @@ ALTER ROLE :"role" PASSWORD :'password';
 GRANT pg_read_server_files TO :"role";
 SELECT format('CREATE DATABASE contractmgnt OWNER %I', :'role') WHERE NOT EXISTS (SELECT 1 FROM pg_database WHERE datname = 'contractmgnt') \gexec
 SQL
-psql_admin "-d contractmgnt" <<'SQL'
+psql_admin "-d contractmgnt -v role=$lcUser" <<'SQL'
 CREATE EXTENSION IF NOT EXISTS orafce;
+GRANT EXECUTE ON FUNCTION pg_read_file(text) TO :"role";
 ALTER DATABASE contractmgnt SET search_path = "$user", public, oracle;
 SQL
 

@@ -38,3 +38,40 @@ LANGUAGE sql AS $$
     FROM regexp_split_to_table(pg_read_file(rtrim(pcdirectory, ' /') || '/' || trim(pcfilename)), E'\r?\n') WITH ORDINALITY AS loline(lcline, lnlineno)
     WHERE lcline <> '';
 $$;
+
+CREATE SCHEMA IF NOT EXISTS contractsettlement;
+
+-- Each member's opening balances for a firm and date.
+CREATE TABLE IF NOT EXISTS contractsettlement.opening_ledger (
+    firmnumber varchar(10) NOT NULL,
+    memberaccno varchar(20) NOT NULL,
+    transactiondate date NOT NULL,
+    memberbalance double precision NOT NULL,
+    poabalance double precision NOT NULL,
+    brokerbalance double precision NOT NULL,
+    effbalance double precision NOT NULL,
+    creditlimit double precision NOT NULL,
+    PRIMARY KEY (firmnumber, memberaccno, transactiondate)
+);
+
+-- Clears the firm's opening balances for the date before the day's rows are loaded.
+CREATE OR REPLACE PROCEDURE contractsettlement.btstclosingbalance(pnfirmnumber text, pdtransactiondate timestamp)
+LANGUAGE sql AS $$
+    DELETE FROM contractsettlement.opening_ledger
+    WHERE firmnumber = trim(pnfirmnumber) AND transactiondate = pdtransactiondate::date;
+$$;
+
+-- Records one member's opening balances for the firm and date, replacing any row already there.
+CREATE OR REPLACE PROCEDURE contractsettlement.update_opening_ledger(pnfirmnumber text, pcmemberaccno text, pdtransactiondate timestamp,
+    pnmemberbalance double precision, pnpoabalance double precision, pnbrokerbalance double precision, pneffbal double precision, pncreditlimit double precision)
+LANGUAGE sql AS $$
+    INSERT INTO contractsettlement.opening_ledger
+        (firmnumber, memberaccno, transactiondate, memberbalance, poabalance, brokerbalance, effbalance, creditlimit)
+    VALUES (trim(pnfirmnumber), trim(pcmemberaccno), pdtransactiondate::date, pnmemberbalance, pnpoabalance, pnbrokerbalance, pneffbal, pncreditlimit)
+    ON CONFLICT (firmnumber, memberaccno, transactiondate) DO UPDATE SET
+        memberbalance = EXCLUDED.memberbalance,
+        poabalance = EXCLUDED.poabalance,
+        brokerbalance = EXCLUDED.brokerbalance,
+        effbalance = EXCLUDED.effbalance,
+        creditlimit = EXCLUDED.creditlimit;
+$$;

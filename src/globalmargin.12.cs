@@ -306,7 +306,7 @@ namespace globalmarginreporting
                 loCreditlimit = new OracleParameter("PNCREDITLIMIT", OracleDbType.Double);
 
         gcSqlstmt = string.Empty;
-                gcSqlstmt = @"Begin Contractmgnt.@contractsettlement";
+                gcSqlstmt = @"Begin Contractmgnt.contractsettlement";
                 gcSqlstmt = gcSqlstmt + ".Update_opening_ledger(:PNFIRMNUMBER" +
                     ", :PCMEMBERACCNO" + ",TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy HH:mm:ss") + @"')";
                 gcSqlstmt += ", :PNMEMBERBALANCE" +
@@ -322,8 +322,8 @@ namespace globalmarginreporting
                 // array's length, or execution fails.
                 loOraclecmd.ArrayBindCount = Convert.ToInt32(ptFirmnumber.Count());
                 loFirm.Value = ptFirmnumber.ToArray();
-                loTransactiondate.Value = ptUpdatememberacno.ToArray();
-                loUpdatememberacno.Value = ptTransactiondate.ToArray();
+                loTransactiondate.Value = ptTransactiondate.ToArray();
+                loUpdatememberacno.Value = ptUpdatememberacno.ToArray();
                 loEodbalance.Value = ptEodbalance.ToArray();
                 loPoa.Value = ptPoabalance.ToArray();
                 loGmcl.Value = ptGmclbalance.ToArray();

@@ -20,12 +20,12 @@ fi
 
 pg_lsclusters -h | grep -q '^15 \+main ' || pg_createcluster 15 main >/dev/null
 pg_ctlcluster 15 main status >/dev/null 2>&1 || pg_ctlcluster 15 main start
+lcPort=$(pg_lsclusters -h | awk '$1 == 15 && $2 == "main" {print $3}')
 for lnTry in $(seq 30); do
-	pg_isready -q -h localhost -p 5432 && break
+	pg_isready -q -h localhost -p "$lcPort" && break
 	sleep 1
 done
 
-lcPort=$(pg_lsclusters -h | awk '$1 == 15 && $2 == "main" {print $3}')
 psql_admin() { su postgres -c "PGOPTIONS='-c client_min_messages=warning' psql -v ON_ERROR_STOP=1 -q -p $lcPort $*"; }
 psql_admin "-v role=$lcUser -v password=$lcPassword" <<'SQL'
 SELECT format('CREATE ROLE %I LOGIN', :'role') WHERE NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = :'role') \gexec

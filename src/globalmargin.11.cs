@@ -318,10 +318,8 @@ namespace globalmarginreporting
                 {
                     if (Regex.Match(tr_Exception.StackTrace, StringTable.ReadString(30175)).Index > 0)
                     {
-                        // Reads from six characters past the start of the marker to the end of the
-                        // trace. That remaining text must parse as an Int32, or Convert.ToInt32
-                        // throws from inside this catch block.
-                        lnMethodCodeLineNumber = Convert.ToInt32(tr_Exception.StackTrace.Substring(tr_Exception.StackTrace.IndexOf(StringTable.ReadString(30186), 0) + 6));
+                        // Reads the first number from six characters past the start of the marker.
+                        long.TryParse(Regex.Match(tr_Exception.StackTrace.Substring(tr_Exception.StackTrace.IndexOf(StringTable.ReadString(30186), 0) + 6), @"\d+").Value, out lnMethodCodeLineNumber);
                     }
                 }
 
@@ -343,7 +341,7 @@ namespace globalmarginreporting
                 // This runs on success and on exception alike. After any call that enters the try
                 // block, the caller's loLdcommon has gcConn and moDataadapter set to null, so a
                 // fresh connection must be assigned before the next call.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
                 loLdcommon.gcConn.Dispose();

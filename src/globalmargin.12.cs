@@ -164,7 +164,7 @@ namespace globalmarginreporting
 		        {
 			        // A line number is taken from the text that follows the first "line" in the
 			        // stack trace, for the error message.
-			        lcLineNo = Convert.ToInt32(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf("line",0) + 6));
+			        int.TryParse(Regex.Match(loErr.StackTrace, @"line (\d+)").Groups[1].Value, out lcLineNo);
 		        }
 	        }
 
@@ -174,6 +174,7 @@ namespace globalmarginreporting
 
                 loStreamwriter?.Dispose();
                 loStreamwriter = null;
+                tblFilename = null;
 
             loLdcommon.gcErrormessage = "Error   : " + loErr.Message + Environment.NewLine +
 				            "Source  : " + System.Reflection.MethodBase.GetCurrentMethod().Name +
@@ -188,7 +189,7 @@ namespace globalmarginreporting
         {
 	        // Runs on every path, including success. Afterwards loLdcommon.gcConn is null, so the
 	        // shared object needs a new connection before the next call.
-	        loLdcommon.moDataadapter.Dispose();
+	        loLdcommon.moDataadapter?.Dispose();
 	        loLdcommon.moDataadapter = null;
 	        loLdcommon.gcConn.Dispose();
 	        loLdcommon.gcConn = null;
@@ -408,7 +409,7 @@ namespace globalmarginreporting
                 {
                     if (Regex.Match(loErr.StackTrace, "line").Index > 0)
                     {
-                        lcLineNo = Convert.ToInt32(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf("line", 0) + 6));
+                        int.TryParse(Regex.Match(loErr.StackTrace, @"line (\d+)").Groups[1].Value, out lcLineNo);
                     }
                 }
 
@@ -437,7 +438,7 @@ namespace globalmarginreporting
 
         finally
         {
-	        loLdcommon.moDataadapter.Dispose();
+	        loLdcommon.moDataadapter?.Dispose();
 	        loLdcommon.moDataadapter = null;
 	        loLdcommon.gcConn.Dispose();
 	        loLdcommon.gcConn = null;

@@ -66,7 +66,7 @@ namespace globalmarginreporting
                 {
                     if (Microsoft.VisualBasic.Conversion.Val(Regex.Match(fException.StackTrace, EmbeddedResources.StringTable.ReadString(30175)).Index) > 0)
                     {
-                        lineNum = Convert.ToInt32(fException.StackTrace.Substring(fException.StackTrace.IndexOf(EmbeddedResources.StringTable.ReadString(30186), 0) + 6));
+                        int.TryParse(Regex.Match(fException.StackTrace.Substring(fException.StackTrace.IndexOf(EmbeddedResources.StringTable.ReadString(30186), 0) + 6), @"\d+").Value, out lineNum);
                     }
                 }
                 library.gcErrormessage = EmbeddedResources.StringTable.ReadString(30199) + fException.Message + System.Environment.NewLine + EmbeddedResources.StringTable.ReadString(30246) + System.Reflection.MethodBase.GetCurrentMethod().Name + EmbeddedResources.StringTable.ReadString(30265) + lineNum.ToString();

@@ -41,9 +41,25 @@ namespace globalmarginreporting.Tests
         }
 
         [Fact]
+        public void AFailedExportEndsInItsErrorWithNoFileList()
+        {
+            string lcFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string lcBtstfile = TestDatabase.WriteXml(TestDatabase.Table("btst", new[] { "asian_id", "btst_date", "send_bank" },
+                new object[] { "AS001", "11/12/2026", "HDFC" }));
+            ldclasslibrary loLdcommon = TestDatabase.NewLibrary("ASN01");
+
+            new globalmargin().Asianbtstexport(lcFolder, out DataTable tblFilename, loLdcommon, lcBtstfile, mdTransactiondate, "btstexport.txt");
+
+            Assert.StartsWith("Error   : Column 'MEMBERBALANCE'", loLdcommon.gcErrormessage);
+            Assert.Null(tblFilename);
+        }
+
+        [Fact]
         public void AnEmptyExportNameWritesNothing()
         {
             ldclasslibrary loLdcommon = TestDatabase.NewLibrary("ASN01");
+            // An earlier job has disposed the library's adapter.
+            loLdcommon.moDataadapter = null;
 
             new globalmargin().Asianbtstexport("", out DataTable tblFilename, loLdcommon, BtstFile(), mdTransactiondate, "");
 

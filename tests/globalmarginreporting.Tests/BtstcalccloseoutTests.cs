@@ -50,8 +50,11 @@ namespace globalmarginreporting.Tests
         [Fact]
         public void ImportingAgainReplacesTheDaysRows()
         {
-            Assert.True(Import(TestDatabase.NewLibrary("BTC02"), ClosingFile()));
-            Assert.True(Import(TestDatabase.NewLibrary("BTC02"), ClosingFile()));
+            ldclasslibrary loLdcommon = TestDatabase.NewLibrary("BTC02");
+            Assert.True(Import(loLdcommon, ClosingFile()));
+            // The program hands the same library on with a new connection.
+            loLdcommon.gcConn = TestDatabase.Connect();
+            Assert.True(Import(loLdcommon, ClosingFile()));
 
             Assert.Equal(maImported, Ledger("BTC02"));
         }
@@ -79,6 +82,17 @@ namespace globalmarginreporting.Tests
 
             Assert.StartsWith("Error   : ", loLdcommon.gcErrormessage);
             // The day's rows cleared at the start of the import are back.
+            Assert.Equal(maImported, Ledger("BTC03"));
+
+            // A member account longer than the ledger's column is refused by the database.
+            lcBadfile = TestDatabase.WriteXml(TestDatabase.Table("closing", maColumns,
+                new object[] { "11/12/2026", "M0003", "12.5", "0", "0", "0", "0" },
+                new object[] { "11/12/2026", "M0004-OF-A-LONG-SUB-ACCOUNT", "1", "0", "0", "0", "0" }));
+            loLdcommon = TestDatabase.NewLibrary("BTC03");
+
+            Assert.False(Import(loLdcommon, lcBadfile));
+
+            Assert.Contains("value too long", loLdcommon.gcErrormessage);
             Assert.Equal(maImported, Ledger("BTC03"));
         }
     }

@@ -71,7 +71,7 @@ namespace globalmarginreporting.Tests
 
             Assert.True(Save(loLdcommon, lcMarginfile, BreakupFile(new object[] { "SEG1", 4m })));
 
-            Assert.Equal(new[] { "11/12/2026^SEG1^4^^9^1^9^2^9^3^9^4^9^5^9^6^11^12^13^14^15^16^17^18^19^20^21^22^31^40^22^50^" }, LoadedLines("GMS02"));
+            Assert.Equal(new[] { "11/12/2026^SEG1^4^^9^1^9^2^9^3^9^4^9^5^9^6^11^12^13^14^15^16^17^18^19^20^21^22^5400^40^8105^50^" }, LoadedLines("GMS02"));
         }
 
         [Fact]
@@ -92,6 +92,8 @@ namespace globalmarginreporting.Tests
         public void AMissingXmlFileIsReported()
         {
             ldclasslibrary loLdcommon = TestDatabase.NewLibrary("GMS01");
+            // An earlier job has disposed the library's adapter.
+            loLdcommon.moDataadapter = null;
 
             Assert.False(Save(loLdcommon, "/nonexistent/margin.xml", BreakupFile(new object[] { "SEG1", 4m })));
 

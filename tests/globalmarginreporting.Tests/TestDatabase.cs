@@ -29,7 +29,7 @@ namespace globalmarginreporting.Tests
             return Environment.GetEnvironmentVariable(tcName) ?? tcDefault;
         }
 
-        private static OracleConnection Connect()
+        internal static OracleConnection Connect()
         {
             OracleConnection loConnection = new OracleConnection("Data Source=" + gcSqlsource + ";User Id=" + gcUserid + ";Password=" + gcPassword + ";");
             loConnection.Open();

@@ -967,7 +967,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 {
                     if (Regex.Match(ex.StackTrace, ".cs:line").Index > 0)
                     {
-                        lnErrlinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs:line", 0) + 6));
+                        int.TryParse(Regex.Match(ex.StackTrace, @"\.cs:line (\d+)").Groups[1].Value, out lnErrlinenumber);
                     }
                 }
                 

@@ -1340,14 +1340,12 @@ namespace globalmarginreporting
 			catch (Exception loEx)
 			{
 				int lnErrorLineNo = 0;
-				// Tries to read a line number from the stack trace. The text after "  at " is not
-				// a plain number, so Convert.ToInt32 can throw here, and that exception escapes
-				// this catch block.
+				// Tries to read a line number from the first "line N" in the stack trace.
 				if ((Regex.IsMatch(loEx.StackTrace, "\r\n")))
 				{
 					if (Regex.Match(loEx.StackTrace, "\r\n").Index > 0)
 					{
-						lnErrorLineNo = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("  at ", 0) + 6));
+						int.TryParse(Regex.Match(loEx.StackTrace, @"line (\d+)").Groups[1].Value, out lnErrorLineNo);
 					}
 				}
 				loLdcommon.gcErrormessage = "Error in this object source control ! " + loEx.Message + Environment.NewLine + "Error while executing " + System.Reflection.MethodBase.GetCurrentMethod().Name + " function : " + lnErrorLineNo.ToString();

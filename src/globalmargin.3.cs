@@ -397,11 +397,11 @@ namespace globalmarginreporting {
             catch (System.Exception excep) {
                 int lnLineNumber = 0;
                 // A line number is read only when "ln" followed by three characters appears after
-                // the start of the stack trace. The text from 6 characters past the first "ln" to
-                // the end is then converted to an integer. Otherwise the reported number stays 0.
+                // the start of the stack trace. It is then the number after the first "line".
+                // Otherwise the reported number stays 0.
                 if (System.Text.RegularExpressions.Regex.IsMatch(excep.StackTrace, "(?:ln)(...)")) {
                     if ((System.Text.RegularExpressions.Regex.Match(excep.StackTrace, "(?:ln)(...)").Index > 0)) {
-                        lnLineNumber = System.Convert.ToInt32(excep.StackTrace.Substring(excep.StackTrace.IndexOf("ln", 0)+ 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(excep.StackTrace, @"line (\d+)").Groups[1].Value, out lnLineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = ("Error: " 

@@ -156,9 +156,8 @@ namespace globalmarginreporting
                 {
                     if (Regex.Match(ex.StackTrace, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(30175)).Index > 0)
                     {
-                        // Takes everything from six characters past the marker to the end of the
-                        // trace and converts it to an integer.
-                        lnPos = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(30186), 0) + 6));
+                        // Takes the first number from six characters past the marker.
+                        int.TryParse(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(30186), 0) + 6), @"\d+").Value, out lnPos);
                     }
                 }
 

@@ -926,7 +926,7 @@ namespace globalmarginreporting {
                 int lnLinenumber = 0;
                 if ((Regex.IsMatch(ex.StackTrace, StringTable.Get(30175)) == true)) {
                     if ((Regex.Match(ex.StackTrace, StringTable.Get(30175)).Index > 0)) {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(StringTable.Get(30186), 0) + 6)));
+                        int.TryParse(Regex.Match(ex.StackTrace.Substring((ex.StackTrace.IndexOf(StringTable.Get(30186), 0) + 6)), @"\d+").Value, out lnLinenumber);
                     }
                 }
                 loLdcommon.gcErrormessage = ("Unhandled Exception:" 

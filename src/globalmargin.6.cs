@@ -307,14 +307,13 @@ namespace globalmarginreporting
              
                 int lnResult = 0;
                 // lnResult stays 0 unless the stack trace matches lmz.A30175 at an index greater
-                // than 0. In that case it is parsed from the text 6 characters after lmz.A30186 to
-                // the end of the trace. Convert.ToInt32 throws if that remainder is not a whole
-                // integer, and this catch does not handle a second exception.
+                // than 0. In that case it is the first number in the text 6 characters after
+                // lmz.A30186.
                 if(System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, lmz.A30175))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, lmz.A30175).Index > 0)
                     {
-                        lnResult = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(lmz.A30186, 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(lmz.A30186, 0) + 6), @"\d+").Value, out lnResult);
                     }
                 }
 

@@ -103,9 +103,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(ctable);
 
-                // Convert.ToInt16 throws OverflowException once CNT passes 32767. The general
-                // catch then ends the run.
-                int nRecordsCount = Convert.ToInt16(ctable.Rows[0]["CNT"]);
+                int nRecordsCount = Convert.ToInt32(ctable.Rows[0]["CNT"]);
                 string lckeycondition = string.Empty;
                 
                 // With personal-POA filtering on, only rows whose commoncurcode starts with the
@@ -186,7 +184,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                         {
                             if (Convert.ToString(loContape.Rows[I]["commonexch"]) == "NSE")
                             {
-                                TCNSEFOCODE = loContape.Rows[I]["firmno"].ToString();
+                                TCNSEFOCODE = loContape.Rows[I]["commoncurcode"].ToString();
                                 continue;
                             }
                         }
@@ -195,7 +193,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                         {
                             if (Convert.ToString(loContape.Rows[I]["commonexch"]) == "NSE")
                             {
-                                TCBSEFOCODE = loContape.Rows[I]["firmno"].ToString();
+                                TCBSEFOCODE = loContape.Rows[I]["commoncurcode"].ToString();
                                 continue;
                             }
                         }
@@ -214,7 +212,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 
                 bool check = true;
                 // Builds an extra condition that is appended to the WHERE clause of each branch.
-                // Each contape row adds CommonCurcode='<firmno>', and the check flag keeps OR off
+                // Each contape row adds CommonCurcode='<commoncurcode>', and the check flag keeps OR off
                 // the first term. For example, rows A and B give " AND ( CommonCurcode='A' OR
                 // CommonCurcode='B' )".
                 if (tnPersonalpoastocks == 1)
@@ -227,13 +225,18 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                     {
                         if (check == true)
                         {
-                            sb.Append(" CommonCurcode='" + SqlText(Convert.ToString(loContape.Rows[k]["firmno"])) + "' ");
+                            sb.Append(" CommonCurcode='" + SqlText(Convert.ToString(loContape.Rows[k]["commoncurcode"])) + "' ");
                             check = false;
                         }
                         else
                         {
-                            sb.Append(" OR CommonCurcode='" + SqlText(Convert.ToString(loContape.Rows[k]["firmno"])) + "' ");
+                            sb.Append(" OR CommonCurcode='" + SqlText(Convert.ToString(loContape.Rows[k]["commoncurcode"])) + "' ");
                         }
+                    }
+                    // With no contape rows no code matches.
+                    if (check == true)
+                    {
+                        sb.Append(" 1=0 ");
                     }
 
                     sb.Append(")");
@@ -312,8 +315,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " GROUP BY ACID)";
                 lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " GROUP BY ACID)";
+                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='FUT'";
 
                 lcSql = lcSql + " LEFT OUTER JOIN";
@@ -321,10 +323,9 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " FROM LEDGERDETAILS WHERE SEGCODE='" + SqlText(tcBsefocode) + "'";
                 lcSql = lcSql + " AND VOUCHERDT<='" + tdFinancedate.ToString("dd/MMM/yyyy") + "'";
                 lcSql = lcSql + " GROUP BY ACID)";
-                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + " BSE ON";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " GROUP BY ACID)";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='OPT'";
 
                 lcSql = lcSql + " LEFT OUTER JOIN";
@@ -334,7 +335,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " GROUP BY ACID)";
                 lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH<>'NSE'";
 
@@ -345,7 +346,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " GROUP BY ACID)";
                 lcSql = lcSql + " SEG_" + SqlName(tcNsefocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcNsefocode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='NSE'";
 
@@ -356,7 +357,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " GROUP BY ACID)";
                 lcSql = lcSql + " SEG_" + SqlName(tcNsecurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcNsecurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='NSECUR'";
 
@@ -367,7 +368,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " GROUP BY ACID)";
                 lcSql = lcSql + " SEG_" + SqlName(tcMcxfocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcMcxfocode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='MCX'";
 
@@ -378,7 +379,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " GROUP BY ACID)";
                 lcSql = lcSql + " SEG_" + SqlName(tcMcxcurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcMcxcurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='MCXCUR'";
 
@@ -389,12 +390,11 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " GROUP BY ACID)";
                 lcSql = lcSql + " SEG_" + SqlName(tcBsecurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsecurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='BSECUR'";
 
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " (SELECT ACID, SUM(NVL(DRAMT,0)-NVL(CRAMT,0)) BAL";
                 lcSql = lcSql + " (SELECT ACID, SUM(NVL(DRAMT,0)-NVL(CRAMT,0)) BAL FROM LEDGERDETAILS";
                 // The OTH balance covers every segment code not listed here, so that other
                 // segments are counted separately from the named ones. NOT IN excludes the empty
@@ -405,9 +405,6 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " GROUP BY ACID)";
                 lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(TCNSEFOCODE) + "','" + SqlText(TCBSEFOCODE) + "','" + SqlText(tcNsefocode) + "','";
                 lcSql = lcSql + SqlText(tcNsecurcode) + "','" + SqlText(tcMcxcurcode) + "','" + SqlText(tcBsefocode) + "','" + SqlText(tcMcxfocode) + "','" + SqlText(tcBsecurcode) + "')";
-                lcSql = lcSql + " GROUP BY ACID)";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " AC.ACID=";
                 lcSql = lcSql + " AND 1=1";
                 lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP ON AC.FIRMNO=CP.FIRMNO LEFT OUTER JOIN CLIENT1 CLI ON AC.ACID=CLI.ACCAT";
                 if (tnApplybouncedebit == 1)
@@ -495,7 +492,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 // inside the same chain of ANDs.
                 lcSql = lcSql + " AND NVL(AC.PERSONALPOA,0)=0" + sb.ToString();
                 lcSql = lcSql + " AND NVL(CLI.CLSTATUS,'ACTV')<>'CLOSED'";
-                lcSql = lcSql + " AND AC.COMMONCURTYPE<>'NA'";
+                lcSql = lcSql + " AND (AC.COMMONCURTYPE<>'NA'";
                 lcSql = lcSql + " AND NVL(AC.SUSPENDED,0)=0";
                 lcSql = lcSql + " AND NVL(AC.DORMANT,0)=0";
                 if (tnExcludeSebimtf == 1)
@@ -506,15 +503,15 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 {
                     lcSql = lcSql + " AND ACT.ACID IS NOT NULL";
                 }
-                // In SQL, AND binds tighter than OR. So this OR admits any account with a nonzero
-                // bounce amount regardless of the conditions before it, and the conditions
-                // appended after it apply only to that OR term.
+                // The bounce term widens only the conditions after the closed-status test, so an
+                // account with a nonzero bounce amount is kept when it is the firm's, of the year
+                // and not closed.
                 if (tnApplybouncedebit == 1)
                 {
                     lcSql = lcSql + " OR NVL(BD.BOUNCEAMT,0)<>0";
                 }
-                // Keeps only rows with a nonzero ledger balance. Because of the precedence noted
-                // above, with bounce debits on this applies only to the bounce-debit term.
+                lcSql = lcSql + ")";
+                // Keeps only rows with a nonzero ledger balance.
                 if (tnClearbalance == 1)
                 {
                     lcSql = lcSql + " AND NVL(LEDGERBALANCE,0)<>0";
@@ -524,10 +521,6 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " SELECT 'FO' TABLE_REF,CUSTCATEGORY,TMCODE,CLIENTCD CLIENTCODE,STATENAME STATE,";
                 lcSql = lcSql + " ACID,ACNAME,CMBP_ID,CLEARINGMEMBERID,CLEARINGMEMBERPROID,";
                 lcSql = lcSql + " PRIMARYSEBIID,SEBIPRIMEDPID,CUSTOMERPRIMDPID,CUSTPARTICIPATECD,";
-                if (tnApplybouncedebit == 1)
-                {
-                    lcSql = lcSql + " NVL(BD.BOUNCEAMT,0) BOUNCEDEBIT,";
-                }
                 lcSql = lcSql + " CLIENTLP LOCATIONPAN ,ACCTYPE,CLIENTUNIQUECODE,SHORTCD,COMMONEXCH,";
                 lcSql = lcSql + " COMMONCURCODE,COMMONCURTYPE,INJVALUE,EXPVALUE,FINAL,MARGINPER,";
                 lcSql = lcSql + " INITIALMARGINREQUIRED,EXPOSUREREQUIRED,REQUIREDMARGIN,";
@@ -535,8 +528,22 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " NETQTY,VALUE,INSTRUMENTFIRST,SYMBOL,EXPIRYDT,STRIKEPRC,OPTIONTYPE,";
                 lcSql = lcSql + " CPPERCENTAGE,CELLSELECT,COLLVALUE,EXPOSURE,TRENDVALUE,";
                 lcSql = lcSql + " INJURYPERCENT,EXPOSUREPERCENT,TRENDPERCENT,NVL(LEDGERBALANCE,0) LEDGERBALANCE,";
+                if (tnApplybouncedebit == 1)
+                {
+                    lcSql = lcSql + " NVL(BD.BOUNCEAMT,0) BOUNCEDEBIT,";
+                }
+                else
+                {
+                    lcSql = lcSql + " 0 BOUNCEDEBIT,";
+                }
                 lcSql = lcSql + " nvl(BAALVAL,0) BAALVAL,0 BAALPER,0 BALANCEHOLDING,0 HOLDINGVALUE,";
                 lcSql = lcSql + " PARENTCLIENTCD,nvl(cli.CLSTATUS,'ACTV') ACDISABLEDA,AC.firmno,CP.groupcode,'NA' adhoc_margin, cmedecrbd MasterDecsription,";
+                lcSql = lcSql + " NVL(NSEFO.BAL,0) NSEFOBALANCE,";
+                lcSql = lcSql + " NVL(BSEFO.BAL,0) BSEFOBALANCE,";
+                lcSql = lcSql + " NVL(NSECUR.BAL,0) NSECURBALANCE,";
+                lcSql = lcSql + " NVL(MCXFO.BAL,0) MCXFOBALANCE,";
+                lcSql = lcSql + " 0 OTHERBAL,";
+                lcSql = lcSql + " NVL(OTH.BAL,0) OTHERSEGBALANCE,";
                 lcSql = lcSql + " NVL(MCXCUR.BAL,0) MCXCURBALANCE,";
                 lcSql = lcSql + " NVL(BSECUR.BAL,0) BSECURBALANCE,";
                 lcSql = lcSql + " NVL(CLR.BAL,0) CLEARBALANCE,";
@@ -554,59 +561,54 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " GROUP BY ACID)";
+                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='FUT'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + " BSE ON";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " GROUP BY ACID)";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='OPT'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH<>'NSE'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcNsefocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcNsefocode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='NSE'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcNsecurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcNsecurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='NSECUR'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcMcxfocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcMcxfocode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='MCX'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcMcxcurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcMcxcurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='MCXCUR'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcBsecurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsecurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='BSECUR'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(TCNSEFOCODE) + "','" + SqlText(TCBSEFOCODE) + "','" + SqlText(tcNsefocode) + "','";
                 lcSql = lcSql + SqlText(tcNsecurcode) + "','" + SqlText(tcMcxcurcode) + "','" + SqlText(tcBsefocode) + "','" + SqlText(tcMcxfocode) + "','" + SqlText(tcBsecurcode) + "')";
-                lcSql = lcSql + " GROUP BY ACID)";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " AC.ACID=";
                 lcSql = lcSql + " AND 1=1";
-                lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP ON AC.FIRMNO=CP.FIRMNO";
+                lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP ON AC.FIRMNO=CP.FIRMNO LEFT OUTER JOIN CLIENT1 CLI ON AC.ACID=CLI.ACCAT";
                 if (tnApplybouncedebit == 1)
                 {
                     lcSql = lcSql + " LEFT OUTER JOIN";
@@ -617,13 +619,13 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                     lcSql = lcSql + " AND CH.TYPE='RECEIPT'";
                     lcSql = lcSql + " AND NVL(CH.REVERSED,0)=0";
                     lcSql = lcSql + " AND CH.FIRMNO='" + SqlText(loLdcommon.gcFirmnumber) + "'";
-                    lcSql = lcSql + " AND BD.FINYEAR='" + loLdcommon.gnFinancialyear.ToString() + "'";
                     lcSql = lcSql + " AND CH.ENTRYDT<=TO_DATE('" + tdFinancedate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
                     lcSql = lcSql + " UNION ALL";
                     lcSql = lcSql + " SELECT BD.ACID, BD.AMOUNT";
                     lcSql = lcSql + " FROM BOUNCEDEBITDETAILS BD";
                     lcSql = lcSql + " WHERE BD.STATUS='OPEN'";
                     lcSql = lcSql + " AND NVL(BD.CLEARED,0)=0";
+                    lcSql = lcSql + " AND BD.FINYEAR='" + loLdcommon.gnFinancialyear.ToString() + "'";
                     lcSql = lcSql + " AND BD.ACID IS NOT NULL";
                     lcSql = lcSql + " AND BD.AMOUNT<>0";
                     lcSql = lcSql + " AND BD.ENTRYDT<=TO_DATE('" + tdFinancedate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
@@ -676,7 +678,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 // This branch covers only FUT and OPT rows from the derivatives contape.
                 lcSql = lcSql + " AND AC.COMMONCURTYPE IN ('FUT','OPT')";
                 lcSql = lcSql + " AND NVL(CLI.CLSTATUS,'ACTV')<>'CLOSED'";
-                lcSql = lcSql + " AND NVL(AC.PERSONALPOA,0)=0" + sb.ToString();
+                lcSql = lcSql + " AND (NVL(AC.PERSONALPOA,0)=0" + sb.ToString();
                 lcSql = lcSql + " AND NVL(AC.SUSPENDED,0)=0";
                 lcSql = lcSql + " AND NVL(AC.DORMANT,0)=0";
                 if (tnExcludeSebimtf == 1)
@@ -689,10 +691,13 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                     // accepts any nonzero amount.
                     lcSql = lcSql + " OR NVL(BD.BOUNCEAMT,0)>0";
                 }
-                // Drops rows whose EXCLUDEMARGIN, with null read as 0, equals the passed flag. For
-                // example, with flag 1, rows marked 1 are dropped. With flag 0, rows that are
-                // unmarked or null are dropped.
-                lcSql = lcSql + " AND NVL(AC.EXCLUDEMARGIN,0)<>'" + tnExcludefomargin.ToString() + "' ";
+                lcSql = lcSql + ")";
+                // With flag 1, drops rows whose EXCLUDEMARGIN, with null read as 0, is 1. With flag
+                // 0, no row is dropped.
+                if (tnExcludefomargin == 1)
+                {
+                    lcSql = lcSql + " AND NVL(AC.EXCLUDEMARGIN,0)<>'" + tnExcludefomargin.ToString() + "' ";
+                }
                 if (tnClearbalance == 1)
                 {
                     lcSql = lcSql + " AND NVL(LEDGERBALANCE,0)<>0";
@@ -706,10 +711,6 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " SELECT 'EQ' TABLE_REF,CUSTCATEGORY,TMCODE,CLIENTCD CLIENTCODE,STATENAME STATE,";
                 lcSql = lcSql + " ACID,ACNAME,CMBP_ID,CLEARINGMEMBERID,CLEARINGMEMBERPROID,";
                 lcSql = lcSql + " PRIMARYSEBIID,SEBIPRIMEDPID,CUSTOMERPRIMDPID,CUSTPARTICIPATECD,";
-                if (tnApplybouncedebit == 1)
-                {
-                    lcSql = lcSql + " NVL(BD.BOUNCEAMT,0) BOUNCEDEBIT,";
-                }
                 lcSql = lcSql + " CLIENTLP LOCATIONPAN ,ACCTYPE,CLIENTUNIQUECODE,SHORTCD,COMMONEXCH,";
                 lcSql = lcSql + " COMMONCURCODE,COMMONCURTYPE,INJVALUE,EXPVALUE,FINAL,MARGINPER,";
                 lcSql = lcSql + " INITIALMARGINREQUIRED,EXPOSUREREQUIRED,REQUIREDMARGIN,";
@@ -717,8 +718,22 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " NETQTY,VALUE,INSTRUMENTFIRST,SYMBOL,EXPIRYDT,STRIKEPRC,OPTIONTYPE,";
                 lcSql = lcSql + " CPPERCENTAGE,CELLSELECT,COLLVALUE,EXPOSURE,TRENDVALUE,";
                 lcSql = lcSql + " INJURYPERCENT,EXPOSUREPERCENT,TRENDPERCENT,NVL(LEDGERBALANCE,0) LEDGERBALANCE,";
+                if (tnApplybouncedebit == 1)
+                {
+                    lcSql = lcSql + " NVL(BD.BOUNCEAMT,0) BOUNCEDEBIT,";
+                }
+                else
+                {
+                    lcSql = lcSql + " 0 BOUNCEDEBIT,";
+                }
                 lcSql = lcSql + " nvl(BAALVAL,0) BAALVAL,0 BAALPER,0 BALANCEHOLDING,0 HOLDINGVALUE,";
                 lcSql = lcSql + " PARENTCLIENTCD,nvl(cli.CLSTATUS,'ACTV') ACDISABLEDA,AC.firmno,CP.groupcode,'NA' adhoc_margin, cmedecrbd MasterDecsription,";
+                lcSql = lcSql + " NVL(NSEFO.BAL,0) NSEFOBALANCE,";
+                lcSql = lcSql + " NVL(BSEFO.BAL,0) BSEFOBALANCE,";
+                lcSql = lcSql + " NVL(NSECUR.BAL,0) NSECURBALANCE,";
+                lcSql = lcSql + " NVL(MCXFO.BAL,0) MCXFOBALANCE,";
+                lcSql = lcSql + " 0 OTHERBAL,";
+                lcSql = lcSql + " NVL(OTH.BAL,0) OTHERSEGBALANCE,";
                 lcSql = lcSql + " NVL(MCXCUR.BAL,0) MCXCURBALANCE,";
                 lcSql = lcSql + " NVL(BSECUR.BAL,0) BSECURBALANCE,";
                 lcSql = lcSql + " NVL(CLR.BAL,0) CLEARBALANCE,";
@@ -736,59 +751,54 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " GROUP BY ACID)";
+                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='FUT'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + " BSE ON";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " GROUP BY ACID)";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='OPT'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH<>'NSE'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcNsefocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcNsefocode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='NSE'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcNsecurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcNsecurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='NSECUR'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcMcxfocode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcMcxfocode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='MCX'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcMcxcurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcMcxcurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='MCXCUR'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcBsecurcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " AC.ACID";
+                lcSql = lcSql + " SEG_" + SqlName(tcBsecurcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='BSECUR'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(TCNSEFOCODE) + "','" + SqlText(TCBSEFOCODE) + "','" + SqlText(tcNsefocode) + "','";
                 lcSql = lcSql + SqlText(tcNsecurcode) + "','" + SqlText(tcMcxcurcode) + "','" + SqlText(tcBsefocode) + "','" + SqlText(tcMcxfocode) + "','" + SqlText(tcBsecurcode) + "')";
-                lcSql = lcSql + " GROUP BY ACID)";
-                lcSql = lcSql + " AC.ACID";
-                lcSql = lcSql + " AC.ACID=";
                 lcSql = lcSql + " AND 1=1";
-                lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP ON AC.FIRMNO=CP.FIRMNO";
+                lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP ON AC.FIRMNO=CP.FIRMNO LEFT OUTER JOIN CLIENT1 CLI ON AC.ACID=CLI.ACCAT";
                 if (tnApplybouncedebit == 1)
                 {
                     lcSql = lcSql + " LEFT OUTER JOIN";
@@ -810,10 +820,10 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                     lcSql = lcSql + " AND BD.AMOUNT<>0";
                     lcSql = lcSql + " AND BD.ENTRYDT<=TO_DATE('" + tdFinancedate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
                     lcSql = lcSql + " AND BD.FIRMNO='" + SqlText(loLdcommon.gcFirmnumber) + "'";
+                    lcSql = lcSql + " AND BD.YEARCODE='" + loLdcommon.gnFinancialyear.ToString() + "'";
                     lcSql = lcSql + " UNION ALL";
                     lcSql = lcSql + " SELECT JV.ACID, JV.AMOUNT FROM JOURNALDETAILS JV";
                     lcSql = lcSql + " WHERE JV.NARRATION LIKE '%BOUNCE%'";
-                    lcSql = lcSql + " AND BD.YEARCODE='" + loLdcommon.gnFinancialyear.ToString() + "'";
                     lcSql = lcSql + " AND NVL(JV.CANCELLED,0)=0";
                     lcSql = lcSql + " AND JV.AMOUNT<>0";
                     lcSql = lcSql + " )";
@@ -856,17 +866,20 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " AND AC.FINYEAR='" + loLdcommon.gnFinancialyear.ToString() + "' ";
                 lcSql = lcSql + " AND AC.ACID IS NOT NULL";
                 // This branch takes only cash rows of type STK. Its exclusion flag is
-                // tnExcludecashmargin, and it follows the same equality rule as the derivatives
-                // branch.
+                // tnExcludecashmargin, and it follows the same rule as the derivatives branch.
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='STK'";
-                lcSql = lcSql + " AND NVL(AC.EXCLUDEMARGIN,0)<>'" + tnExcludecashmargin.ToString() + "' ";
+                if (tnExcludecashmargin == 1)
+                {
+                    lcSql = lcSql + " AND NVL(AC.EXCLUDEMARGIN,0)<>'" + tnExcludecashmargin.ToString() + "' ";
+                }
                 lcSql = lcSql + " AND NVL(CLI.CLSTATUS,'ACTV')<>'CLOSED'";
-                lcSql = lcSql + " AND NVL(AC.PERSONALPOA,0)=0" + sb.ToString();
+                lcSql = lcSql + " AND (NVL(AC.PERSONALPOA,0)=0" + sb.ToString();
                 // This branch admits only negative bounce amounts through the OR.
                 if (tnApplybouncedebit == 1)
                 {
                     lcSql = lcSql + " OR NVL(BD.BOUNCEAMT,0)<0";
                 }
+                lcSql = lcSql + ")";
                 if (tnClearbalance == 1)
                 {
                     lcSql = lcSql + " AND NVL(AC.CLEARBALANCE,0)<>0";
@@ -886,10 +899,6 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " SELECT 'EQ' TABLE_REF,CUSTCATEGORY,TMCODE,CLIENTCD CLIENTCODE,STATENAME STATE,";
                 lcSql = lcSql + " ACID,ACNAME,CMBP_ID,CLEARINGMEMBERID,CLEARINGMEMBERPROID,";
                 lcSql = lcSql + " PRIMARYSEBIID,SEBIPRIMEDPID,CUSTOMERPRIMDPID,CUSTPARTICIPATECD,";
-                if (tnApplybouncedebit == 1)
-                {
-                    lcSql = lcSql + " NVL(BD.BOUNCEAMT,0) BOUNCEDEBIT,";
-                }
                 lcSql = lcSql + " CLIENTLP LOCATIONPAN ,ACCTYPE,CLIENTUNIQUECODE,SHORTCD,COMMONEXCH,";
                 lcSql = lcSql + " COMMONCURCODE,COMMONCURTYPE,INJVALUE,EXPVALUE,FINAL,MARGINPER,";
                 lcSql = lcSql + " INITIALMARGINREQUIRED,EXPOSUREREQUIRED,REQUIREDMARGIN,";
@@ -897,12 +906,15 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " NETQTY,VALUE,INSTRUMENTFIRST,SYMBOL,EXPIRYDT,STRIKEPRC,OPTIONTYPE,";
                 lcSql = lcSql + " CPPERCENTAGE,CELLSELECT,COLLVALUE,EXPOSURE,TRENDVALUE,";
                 lcSql = lcSql + " INJURYPERCENT,EXPOSUREPERCENT,TRENDPERCENT,NVL(LEDGERBALANCE,0) LEDGERBALANCE,";
-                lcSql = lcSql + " ,0 BAALVAL,0 BAALPER,0 BALANCEHOLDING,0 HOLDINGVALUE";
+                lcSql = lcSql + " 0 BOUNCEDEBIT,0 BAALVAL,0 BAALPER,0 BALANCEHOLDING,0 HOLDINGVALUE";
                 lcSql = lcSql + " ,PARENTCLIENTCD";
                 lcSql = lcSql + " ,'ACTV' ACDISABLEDA";
                 lcSql = lcSql + " ,AC.FIRMNO,CP.GROUPCODE";
                 lcSql = lcSql + " ,'NA' adhoc_margin";
                 lcSql = lcSql + " ,NULL MasterDecsription";
+                lcSql = lcSql + " ,0 NSEFOBALANCE,0 BSEFOBALANCE,0 NSECURBALANCE,0 MCXFOBALANCE,0 OTHERBAL,0 OTHERSEGBALANCE";
+                lcSql = lcSql + " ,0 MCXCURBALANCE,0 BSECURBALANCE,0 CLEARBALANCE,0 COLLATERALVALUE,0 MTFVALUE,0 HOLDINGVAL";
+                lcSql = lcSql + " ,0 UNCLEAREDVALUE,0 POAVALUE,0 PENDINGVALUE,'EQ' SEGMENTTYPE";
                 lcSql = lcSql + " FROM GTMP_FINEQCONTAPE AC";
                 lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP";
                 lcSql = lcSql + " ON AC.FIRMNO=CP.FIRMNO";
@@ -911,7 +923,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " AND 1=0";
                 lcSql = lcSql + " ";
                 // Nulls in the sort columns are placed after all other values.
-                lcSql = lcSql + " ORDER BY COMMONEXCH,FIRMNO,CLIENTCATEGORY,ACID";
+                lcSql = lcSql + " ORDER BY COMMONEXCH,FIRMNO,CUSTCATEGORY,ACID";
                 lcSql = lcSql + " NULLS LAST";
 
 
@@ -955,6 +967,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
             }
             catch (OperationAbortedException ex)
             {
+                loLdcommon.gcErrormessage = ex.Message;
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, "", "", "1.0.0.9");
             }
             catch (Exception ex)

@@ -75,3 +75,18 @@ LANGUAGE sql AS $$
         effbalance = EXCLUDED.effbalance,
         creditlimit = EXCLUDED.creditlimit;
 $$;
+
+-- The contape rows that Ledgerbalance counts and reads for a firm, with the columns it reads
+-- before its report query.
+CREATE TABLE IF NOT EXISTS gtmp_fineqcontape (
+    firmno varchar(10),
+    commoncurcode varchar(20),
+    commoncurtype varchar(10),
+    commonexch varchar(10),
+    clientcode varchar(20),
+    acid varchar(20),
+    custcategory varchar(20),
+    clientlp varchar(20)
+);
+
+CREATE TABLE IF NOT EXISTS gtmp_fin_deri_contape (LIKE gtmp_fineqcontape);

@@ -90,3 +90,67 @@ CREATE TABLE IF NOT EXISTS gtmp_fineqcontape (
 );
 
 CREATE TABLE IF NOT EXISTS gtmp_fin_deri_contape (LIKE gtmp_fineqcontape);
+
+-- A data session's ledger tables that DetailedLedger2 reads: the session date, the period and
+-- the history dates, the accounts with their subsystem codes, the book ranges, the account
+-- headings and the expense books, and the transactions of the history and the customers.
+CREATE TABLE IF NOT EXISTS deca2_temp (deca2_session_id integer, deca2_date date, deca2_next_bgn date);
+
+CREATE TABLE IF NOT EXISTS dglt_hist (
+    dgl_session_id integer,
+    dgl_fld varchar(30),
+    dgl_fld4 varchar(20),
+    dgl_fld6 date,
+    dgl_dates date,
+    dgl_dates2 date,
+    dgl_close_date date
+);
+
+CREATE TABLE IF NOT EXISTS deamo_temp (deamo_session_id integer, deamo_acct_id varchar(20), deamh_acct_id varchar(20), deamo_sbsyscode varchar(20));
+
+CREATE TABLE IF NOT EXISTS decoa_temp (decoa_session_id integer, decoa_acct_from varchar(20), decoa_acct_to varchar(20), amdos_type varchar(1));
+
+CREATE TABLE IF NOT EXISTS dcoa_temp (
+    dcoa1_session_id integer,
+    dcoa2_session_id integer,
+    dcoa3_session_id integer,
+    dcoa_typ integer,
+    dcoa1_code varchar(20),
+    dcoa2_code varchar(20),
+    dcoa3_code varchar(20),
+    dcoa4_code varchar(20),
+    dcoa1_desc varchar(60),
+    dcoa2_desc varchar(60),
+    dcoa3_desc varchar(60),
+    dcoa4_desc varchar(60)
+);
+
+CREATE TABLE IF NOT EXISTS dpexp_temp (dpexp_session_id integer, dpexp_expnseid integer, dpexp_desc varchar(60), dpexp_book varchar(40));
+
+CREATE TABLE IF NOT EXISTS kgcf_hist (
+    acct_id varchar(20),
+    trx_date date,
+    settlement_date date,
+    book varchar(40),
+    tender varchar(20),
+    market_id varchar(20),
+    source varchar(20),
+    sta_doc_no varchar(20),
+    sebi_mifid_ii varchar(20),
+    deron_lndbrw varchar(1),
+    stacurr varchar(3),
+    underlyingassetcurrency varchar(3),
+    tot_amt numeric,
+    accruedinterest numeric,
+    netmtmcredit numeric,
+    value_today numeric,
+    value_today_usdcnv numeric
+);
+
+CREATE TABLE IF NOT EXISTS kgcf_cust_ul (LIKE kgcf_hist);
+
+-- The descriptions of the local account and expense codes stand for a heading that has none;
+-- the back office's own lists of them are not here, so there is none to give.
+CREATE OR REPLACE FUNCTION fxn_cstm_lucl_acct_desc(pncode integer) RETURNS text LANGUAGE sql AS $$ SELECT NULL::text $$;
+
+CREATE OR REPLACE FUNCTION fxn_cstm_luex_acct_desc(pncode integer) RETURNS text LANGUAGE sql AS $$ SELECT NULL::text $$;

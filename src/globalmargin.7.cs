@@ -99,7 +99,7 @@ namespace globalmarginreporting
 					lcSqlstring = lcSqlstring + " , ROUND(SUM(CASE WHEN TRX_DATE <= '" + tdMtmFinancedate.ToString("dd-MMM-yyyy") + "' and (NETMTMCREDIT <= 0 OR Sebi_Mifid_Ii IS NULL OR STA_DOC_NO NOT LIKE '41%') THEN (CASE WHEN deron_lndbrw = 'D' THEN (TOT_AMT) ELSE (TOT_AMT*-1) END) ELSE 0 END),4) NETMTMCRED ";
 				}
 				lcSqlstring = lcSqlstring + "FROM (SELECT * FROM (";
-				lcSqlstring = lcSqlstring + "SELECT ((TRUNC(T1.DECA2_DATE)-(TRUNC(T1.DECA2_DATE)-TRUNC(T1.DECA2_DATE, 'W')+1))) Last_week_start, ";
+				lcSqlstring = lcSqlstring + "SELECT T2.FinancialYearStart, T2.FinancialYearEnd, ((TRUNC(T1.DECA2_DATE)-(TRUNC(T1.DECA2_DATE)-TRUNC(T1.DECA2_DATE, 'W')+1))) Last_week_start, ";
 				lcSqlstring = lcSqlstring + "TRUNC(T1.DECA2_DATE, 'W')+5 Last_week_end, ";
 				// Mon_end is the last day of the previous month. Example: 15-Mar gives the end of
 				// February.
@@ -125,14 +125,14 @@ namespace globalmarginreporting
 				// session.
 				lcSqlstring = lcSqlstring + "MAX(CASE WHEN DGL_FLD = 'PeriodStart' THEN(CASE WHEN TO_DATE(DGL_FLD4,'DD/MM/YYYY') IS NULL THEN TO_DATE(DGL_FLD4, 'MM/DD/YYYY') ELSE TO_DATE(DGL_FLD4, 'DD/MM/YYYY') END) END) FinancialYearStart, ";
 				lcSqlstring = lcSqlstring + "MAX(CASE WHEN DGL_FLD = 'PeriodEnd' THEN(CASE WHEN TO_DATE(DGL_FLD4, 'DD/MM/YYYY') IS NULL THEN TO_DATE(DGL_FLD4, 'MM/DD/YYYY') ELSE TO_DATE(DGL_FLD4, 'DD/MM/YYYY') END) END) FinancialYearEnd FROM DGLT_HIST ";
-				lcSqlstring = lcSqlstring + "WHERE DGL_SESSION_ID = " + tnDatasessionid.ToString() + " AND DGL_FLD IN ('PeriodStart', 'PeriodEnd') GROUP BY DGL_SESSION_ID) T2 ON T1.DECA2_SESSION_ID = T2.DGL_SESSION_ID) T4 ";
-				lcSqlstring = lcSqlstring + "LEFT JOIN (SELECT distinct DEAMH_ACCT_ID, DEAMO_SBSYSCODE FROM DEAMO_TEMP WHERE DEAMO_SESSION_ID =  " + tnDatasessionid.ToString() + " AND DEAMO_SBSYSCODE IS NOT NULL) T5 ON T4.DECA2_SESSION_ID = " + tnDatasessionid.ToString() + " ";
+				lcSqlstring = lcSqlstring + "WHERE DGL_SESSION_ID = " + tnDatasessionid.ToString() + " AND DGL_FLD IN ('PeriodStart', 'PeriodEnd') GROUP BY DGL_SESSION_ID) T2 ON T1.DECA2_SESSION_ID = T2.DGL_SESSION_ID)) T4 ";
 				lcSqlstring = lcSqlstring + "LEFT JOIN (SELECT TRX_DATE, TENDER, SETTLEMENT_DATE, TOT_AMT, NETMTMCREDIT, DERON_LNDBRW, MARKET_ID,BOOK,STACURR,value_today,value_today_usdcnv,ACCRUEDINTEREST, ";
-				lcSqlstring = lcSqlstring + "(TOT_AMT+ACCRUEDINTEREST) TOT_AMT_CON, STA_DOC_NO,SEBI_MIFID_II,SOURCE,ACCT_ID,UNDERLYINGASSETCURRENCY FROM KGCF_HIST WHERE TRX_DATE <= " + tnDatasessionid.ToString() + "  UNION ALL ";
+				lcSqlstring = lcSqlstring + "(TOT_AMT+ACCRUEDINTEREST) TOT_AMT_CON, STA_DOC_NO,SEBI_MIFID_II,SOURCE,ACCT_ID,UNDERLYINGASSETCURRENCY FROM KGCF_HIST WHERE TRX_DATE <= :mtmplus2financedate  UNION ALL ";
 				lcSqlstring = lcSqlstring + "SELECT TRX_DATE, TENDER, SETTLEMENT_DATE, TOT_AMT, NETMTMCREDIT, DERON_LNDBRW, MARKET_ID,BOOK,STACURR,value_today,value_today_usdcnv,ACCRUEDINTEREST, ";
 				// Rows without a settlement date are joined whatever their transaction date. Dated
 				// rows must fall inside the financial year bounds.
-				lcSqlstring = lcSqlstring + "(TOT_AMT+ACCRUEDINTEREST) TOT_AMT_CON, STA_DOC_NO,SEBI_MIFID_II,SOURCE,ACCT_ID,UNDERLYINGASSETCURRENCY FROM KGCF_CUST_UL WHERE TRX_DATE <= " + tnDatasessionid.ToString() + ")T8 ON (T8.TRX_DATE BETWEEN T4.FinancialYearStart AND T4.FinancialYearEnd) OR T8.SETTLEMENT_DATE IS NULL ";
+				lcSqlstring = lcSqlstring + "(TOT_AMT+ACCRUEDINTEREST) TOT_AMT_CON, STA_DOC_NO,SEBI_MIFID_II,SOURCE,ACCT_ID,UNDERLYINGASSETCURRENCY FROM KGCF_CUST_UL WHERE TRX_DATE <= :mtmplus2financedate)T8 ON (T8.TRX_DATE BETWEEN T4.FinancialYearStart AND T4.FinancialYearEnd) OR T8.SETTLEMENT_DATE IS NULL ";
+				lcSqlstring = lcSqlstring + "LEFT JOIN (SELECT distinct DEAMH_ACCT_ID, DEAMO_SBSYSCODE FROM DEAMO_TEMP WHERE DEAMO_SESSION_ID =  " + tnDatasessionid.ToString() + " AND DEAMO_SBSYSCODE IS NOT NULL) T5 ON T5.DEAMH_ACCT_ID = T8.ACCT_ID ";
 				lcSqlstring = lcSqlstring + "LEFT JOIN DEAMO_TEMP T9 ON T9.DEAMO_ACCT_ID = T8.ACCT_ID AND DEAMO_SESSION_ID = " + tnDatasessionid.ToString() + "	";
 				lcSqlstring = lcSqlstring + "JOIN DECOA_TEMP T2 ON T2.DECOA_SESSION_ID = " + tnDatasessionid.ToString() + " AND substr(T8.BOOK, 0, 4) BETWEEN substr(T2.DECOA_ACCT_FROM, 0, 4) AND substr(T2.DECOA_ACCT_TO, 0, 4) ";
 				lcSqlstring = lcSqlstring + "JOIN (SELECT DCOA1_SESSION_ID, DCOA2_SESSION_ID, DCOA3_SESSION_ID, DCOA4_DESC, DCOA3_DESC, DCOA2_DESC, DCOA1_DESC, DCOA4_CODE, DCOA3_CODE, DCOA2_CODE, DCOA1_CODE FROM (SELECT DCOA1_SESSION_ID, DCOA2_SESSION_ID, DCOA3_SESSION_ID, DCOA4_DESC, DCOA3_DESC, DCOA2_DESC, DCOA1_DESC, ";
@@ -153,8 +153,8 @@ namespace globalmarginreporting
 				// up to its seventh word character. Rows with no matching expense book have a null
 				// DPEXP_SESSION_ID, so the WHERE below drops them.
 				lcSqlstring = lcSqlstring + "LEFT JOIN DPEXP_TEMP T1 ON REGEXP_LIKE(SUBSTR(T8.BOOK, 1, REGEXP_INSTR(T8.BOOK, '\\w', 1 , 7)), DPEXP_BOOK) ";
-				lcSqlstring = lcSqlstring + "WHERE DPEXP_SESSION_ID = " + tnDatasessionid.ToString() + "";
-				lcSqlstring = lcSqlstring + "GROUP BY DEAMO_SBSYSCODE, DCOA1_DESC, DCOA2_DESC, DCOA3_DESC, DCOA4_DESC, DPEXP_DESC, AMDOS_TYPE, T1.DPEXP_EXPNSEID, DERON_LNDBRW";
+				lcSqlstring = lcSqlstring + "WHERE DPEXP_SESSION_ID = " + tnDatasessionid.ToString() + " ";
+				lcSqlstring = lcSqlstring + "GROUP BY T9.DEAMO_SBSYSCODE, DCOA1_DESC, DCOA2_DESC, DCOA3_DESC, DCOA4_DESC, DPEXP_DESC, AMDOS_TYPE, T1.DPEXP_EXPNSEID, DERON_LNDBRW";
 
 				//*For coverting DPEXP_DESC
 				string lcValue;
@@ -168,8 +168,10 @@ namespace globalmarginreporting
 				{
 					loLdcommon.moDataadapter.SelectCommand.BindByName = true;
 					loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
+					loLdcommon.moDataadapter.SelectCommand.Parameters.Add("mtmplus2financedate", tdMtmplus2financedate);
 					loLdcommon.moDataadapter.Fill(loData);
 				}
+				loData.Columns.Add("EXPENSE1", typeof(string));
 
 				lcValue = "";
 				lcValue2 = "";
@@ -215,7 +217,10 @@ namespace globalmarginreporting
 				loData.Columns.Remove("HEAD2");
 				loData.Columns.Remove("HEAD3");
 
-				loLdcommon.gcErrormessage = "No records";
+				if (loData.Rows.Count == 0)
+				{
+					loLdcommon.gcErrormessage = "No records";
+				}
 
 				// A copy is kept so that disposing loData below leaves tblLedger2 intact.
 				tblLedger2 = loData.Copy();

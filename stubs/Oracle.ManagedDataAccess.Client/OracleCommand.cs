@@ -123,7 +123,7 @@ namespace Oracle.ManagedDataAccess.Client
                 string lcNext = Regex.Match(tcSql.Substring(Math.Min(lnEnd + 1, tcSql.Length)), @"^\s*(\w*)").Groups[1].Value;
                 if (lnEnd < tcSql.Length && (lcNext == "" || maClauses.Contains(lcNext.ToUpperInvariant())))
                 {
-                    tcSql = tcSql.Insert(lnEnd + 1, " subquery" + loFrom.Index.ToString());
+                    tcSql = tcSql.Insert(lnEnd + 1, " subquery" + loFrom.Index.ToString() + " ");
                 }
             }
             return tcSql;

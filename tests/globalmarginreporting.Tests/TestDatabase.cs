@@ -65,6 +65,19 @@ namespace globalmarginreporting.Tests
             }
         }
 
+        /// <summary>
+        /// Inserts one row with the values in the table's column order.
+        /// </summary>
+        internal static void Insert(string tcTable, params object[] taValues)
+        {
+            string[] laBinds = new string[taValues.Length];
+            for (int lnIndex = 0; lnIndex < taValues.Length; lnIndex++)
+            {
+                laBinds[lnIndex] = ":p" + lnIndex.ToString();
+            }
+            Execute("INSERT INTO " + tcTable + " VALUES (" + string.Join(", ", laBinds) + ")", taValues);
+        }
+
         internal static DataTable Query(string tcSql, params object[] taValues)
         {
             using (OracleConnection loConnection = Connect())

@@ -61,8 +61,8 @@ public partial class globalmargin : BLL.BllDisposable
                     lcQuery +="nvl(finadoc.DOCUMENT,finadoss.ONUM) doctype,fincurr.currency as basecurr,nvl(edpbankgl.accountcode,nvl(finadoc.bankinglsgl,finadoss.bankinglsgl)) BANKINGLINESGL,finadoc.tolocalrate TOLOCALRATE,";
                     lcQuery +="nvl(finadoc.entityp,finadoss.entityp) ENTITYP,nvl(finadfiz.writeroff,finadoss.writeroff) WRITEROFF,nvl(finadoc.documentvalue,finadoss.documentvalue) DOCUMENTVALUE,FINBLCLASS.BASISNAME BASISNAME,"; 
                     lcQuery +="coa.shortname SHORTNAME,fincur.ISOSYM ISOSYM,coa.long_name ACCTNAME,nvl(ldbankacct.bankname, coa.bankname) BANKNAME,finadoc.documentdate as documentdate,finadoc.ENTITYTYPE ENTITYTYPE,"; 
-                    lcQuery +="finadoc.entitytypename as entitytypename,finadoss.period_id,finadoss.period_id as year_id2,finadoss.month_id as month_id2,finlegal.legalname,num.period_id period_id3,num.month_id month_id3,num.ID_NO,";
-                    lcQuery +="pledts.* from ";
+                    lcQuery +="finadoc.entitytypename as entitytypename,finadoss.period_id,finadoss.period_id as year_id2,finadoss.month_id as month_id2,finlegal.legalname,num.period_id period_id3,num.month_id month_id3,num.ID_NO,num.opt,num.fincriteriaindex,num.FROMLEDGER,num.TOLEDGER,num.FSLNO,num.TSLNO,num.NUMSERIES,";
+                    lcQuery +="finadoc.* from ";
                     lcQuery +="(SELECT finadoc.auto_asset_id,finadoc.schname,finadoc.firmgroup,finadoc.firmnumber,finadoc.entitycode,finadoc.schemeid,finadoc.pmsschemeid,finadoc.casefirmid,finadoc.ale_id,finadoc.legalname,finadoc.alphasort,  ";
 					lcQuery +="	fincustomregis.portfolioalphasort,finadoc.CONTRTYPE,finadoc.ENTITYP,finadoc.custodianentity,finadoc.createdby,finadoc.modifiedby,finadoc.POSTDATE,  finadoc.STATUS,finadoc.YEAR_ID,finadoc.MONTH_ID,finadoc.document,finadoc.fylearsuffixcode,";
                     lcQuery +="finadoc.DOCUMENTDATE,finadoc.ENTITYTYPE,finadoc.ENTITYTYPENAME,finadoc.CLIENTAC_ID,finadoc.LSCLIENTAC_ID,finadoc.AS_ID_NO,"; 
@@ -108,7 +108,7 @@ public partial class globalmargin : BLL.BllDisposable
                     lcQuery +=" AND finadoc.firmnumber = :firmnumber ";
                     // The financial year comes from the shared settings object, so every entry is
                     // restricted to that one year.
-                    lcQuery +=" and finadoc.finayear = " + loLdcommon.gnFinancialyear.ToString() + ")";
+                    lcQuery +=" and finadoc.finayear = " + loLdcommon.gnFinancialyear.ToString() + ")))";
                     lcQuery +=" finadoc "; 
                     
                     // Only when tnExcludeSebimtf is 1 is finschemeschemecat joined, limited to the
@@ -146,7 +146,7 @@ public partial class globalmargin : BLL.BllDisposable
 					lcQuery += "left outer join finlegaldetails finlegal on finlegal.firmgroup = finadoc.firmgroup and finlegal.firmnumber=finadoc.firmnumber and finlegal.entitycode=finadoc.entitycode ";
 					lcQuery += "left outer join finbloss finblcls on finblcls.basiscode = finlegal.n_ale_id ";
 					lcQuery += "left outer join finblclass  " ;
-					lcQuery += "on finblcls.multilineheadlinescatg = finblclass.glcategory and finblcls.multilineheadlinescatgdesc = finblclass.glcategorydesc";
+					lcQuery += "on finblcls.multilineheadlinescatg = finblclass.glcategory and finblcls.multilineheadlinescatgdesc = finblclass.glcategorydesc ";
 
 					lcQuery += "left outer join finblcategory on finlegal.markemarketid = finblcategory.markemarketid "; 
                     lcQuery +="LEFT OUTER JOIN peakmainaccount coa on finadoc.peakchart=coa.peakchart and finadoc.peaknumber=coa.peaknumber "; 
@@ -156,18 +156,18 @@ public partial class globalmargin : BLL.BllDisposable
                     // This inner join drops every entry that has no matching FINNUMSERIES row, so
                     // an entry without a number series is absent from the result rather than
                     // returned with empty series columns.
-                    lcQuery +="inner JOIN FINNUMSERIES num on  num.Allocationid = finadoc.allocid_d and num.paymentid = finadoc.paymode and fincriteriaindex = finadoc.fincriteriaindex and ((num.fromledger//>= finadoc.ledger_no";
+                    lcQuery +="inner JOIN FINNUMSERIES num on  num.Allocationid = finadoc.allocid_d and num.paymentid = finadoc.paymode and fincriteriaindex = finadoc.fincriteriaindex and ((num.fromledger ";
 					lcQuery +="<= finadoc.ledger_no) and (num.toledger >= finadoc.ledger_no)) ";
                     lcQuery +="and num.firmgroup = finadoc.firmgroup and num.firmnumber = finadoc.firmnumber and num.entitycode = finadoc.entitycode ";
                     lcQuery +="and num.financialsourceid = finadoc.financialsourceid and num.allocationId IS NOT NULL and num.schname = finadoc.schname ";
-                    lcQuery +="and num.accountingid = finadoc.accountingid)";
+                    lcQuery +="and num.accountingid = finadoc.accountingid ";
 					lcQuery += "left outer join edpcurrf basecurr on basecurr.currvalue = fincurr.basecurr ";
 					lcQuery += "where 1=1 ";
 
 					lcQuery += " and finadoc.paymode <> 6 ";
-                    // Keeps only rows that came through the pledts subquery; finadocId is the
+                    // Keeps only rows that came through the finadoc subquery; finadocId is the
                     // ROWNUM assigned inside that subquery.
-                    lcQuery +=" and pledts.finadocId is not null ";
+                    lcQuery +=" and finadoc.finadocId is not null ";
 					lcQuery += " order by finadoc.firmgroup,finadoc.firmnumber,finadoc.entitycode,finadoc.asset_autoid,finadoc.schname,case when finadoc.conttype='A' then 0 else 1 END,finadoc.postdate,"  + lcfinancialsort + ",finadoc.slno,decode(finadoc.currentledger,'C','AC','D','AD',finadoc.slno),finadoc.documentdate,finadoss.periodid,finadoss.basiscode";
                     
 					OracleDataAdapter loDataadapter;

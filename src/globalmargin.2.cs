@@ -60,10 +60,9 @@ namespace globalmarginreporting
 				loLdcommon.moDataadapter.SelectCommand.BindByName = true;
 				AddTextBind(loLdcommon.moDataadapter.SelectCommand, "firmno", loLdcommon.gcFirmnumber);
 				lnOk = loLdcommon.moDataadapter.Fill(loClosingpoa);
-				// Throws when the firm has no commonmaster row (Rows[0]). Convert.ToInt16 of the
-				// text "N" or "Y" from nvl(freeze,'N') also throws a FormatException. Either way
-				// the outer catch turns it into an error message and closes the connection.
-				int lnfreeze = Convert.ToInt16(loClosingpoa.Rows[0]["freeze"]);
+				// Throws when the firm has no commonmaster row (Rows[0]), and the outer catch turns
+				// it into an error message and closes the connection. The freeze flag Y reads as 1.
+				int lnfreeze = Convert.ToString(loClosingpoa.Rows[0]["freeze"]) == "Y" ? 1 : 0;
 				string pcfirms=string.Empty;
 				// With personal stocks on, the second lookup is narrowed by one exchange code. The
 				// NSE F&O code wins over the NSE currency code, and nothing is added when both are
@@ -178,6 +177,7 @@ namespace globalmarginreporting
 						lcSql = lcSql + "          FROM EXCHANGESEGMENT" + Environment.NewLine;
 						lcSql = lcSql + "         WHERE EXCHANGESEGMENT.firmnumber = :firmno" + Environment.NewLine;
 						lcSql = lcSql + "           AND trunc(settlementStart) <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'" + Environment.NewLine;
+						lcSql = lcSql + "     GROUP BY CHCODE)," + Environment.NewLine;
 						lcSql = lcSql + "  CDEFG AS (SELECT MIN(DT1) ST FROM CDEF)," + Environment.NewLine;
 					}
 					lcSql = lcSql + "rstuv AS (WITH FirstRowConfig as (SELECT DISTINCT swpclient PARAMETERVALUE, trunc(transactiondate) transactiondate" + Environment.NewLine;
@@ -643,6 +643,7 @@ namespace globalmarginreporting
 						lcSql = lcSql + "          FROM EXCHANGESEGMENT" + Environment.NewLine;
 						lcSql = lcSql + "         WHERE EXCHANGESEGMENT.firmnumber = :firmno" + Environment.NewLine;
 						lcSql = lcSql + "           AND trunc(settlementStart) <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'" + Environment.NewLine;
+						lcSql = lcSql + "     GROUP BY CHCODE)," + Environment.NewLine;
 						lcSql = lcSql + "  CDEFG AS (SELECT MIN(DT1) ST FROM CDEF)" + Environment.NewLine;
 						lcSql = lcSql + "  , BENDATE AS (SELECT ST FROM CDEFG)" + Environment.NewLine;
 					}
@@ -820,6 +821,7 @@ namespace globalmarginreporting
 						lcSql = lcSql + "          FROM EXCHANGESEGMENT" + Environment.NewLine;
 						lcSql = lcSql + "         WHERE EXCHANGESEGMENT.firmnumber = :firmno" + Environment.NewLine;
 						lcSql = lcSql + "           AND trunc(settlementStart) <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'" + Environment.NewLine;
+						lcSql = lcSql + "     GROUP BY CHCODE)," + Environment.NewLine;
 						lcSql = lcSql + "  CDEFG AS (SELECT MIN(DT1) ST FROM CDEF)" + Environment.NewLine;
 						lcSql = lcSql + "  , MARGINDATE AS (SELECT ST FROM CDEFG)" + Environment.NewLine;
 					}
@@ -939,6 +941,7 @@ namespace globalmarginreporting
 						lcSql = lcSql + "          FROM EXCHANGESEGMENT" + Environment.NewLine;
 						lcSql = lcSql + "         WHERE EXCHANGESEGMENT.firmnumber = :firmno" + Environment.NewLine;
 						lcSql = lcSql + "           AND trunc(settlementStart) <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'" + Environment.NewLine;
+						lcSql = lcSql + "     GROUP BY CHCODE)," + Environment.NewLine;
 						lcSql = lcSql + "  CDEFG AS (SELECT MIN(DT1) ST FROM CDEF)" + Environment.NewLine;
 						lcSql = lcSql + "  , FUTUREDATE AS (SELECT ST FROM CDEFG)" + Environment.NewLine;
 					}
@@ -1046,6 +1049,7 @@ namespace globalmarginreporting
 						lcSql = lcSql + "          FROM EXCHANGESEGMENT" + Environment.NewLine;
 						lcSql = lcSql + "         WHERE EXCHANGESEGMENT.firmnumber = :firmno" + Environment.NewLine;
 						lcSql = lcSql + "           AND trunc(settlementStart) <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'" + Environment.NewLine;
+						lcSql = lcSql + "     GROUP BY CHCODE)," + Environment.NewLine;
 						// This copy takes MAX for CDEFG, where the other copies take MIN, so
 						// BENDATE here is the latest segment start.
 						lcSql = lcSql + "  CDEFG AS (SELECT MAX(DT1) ST FROM CDEF)" + Environment.NewLine;

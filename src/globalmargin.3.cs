@@ -150,9 +150,7 @@ namespace globalmarginreporting {
                 lcSelect = (lcSelect + "   rma.cash_mtm,rma.nonresult_cash,rma.net_cash_requirement,rma.cash_elympregmargin,rma.cash_pendgsale,(rma.cash_votherdeposit) cash_othersdeposit, ");
                 lcSelect = (lcSelect + "rma.cash_othersignedimt,rma.bse_equitycoll,rma.nse_equitycoll,rma.reserve_exposuremargins,rma.commu_totalcshcoll, ");
                 lcSelect = (lcSelect + "rma.notional_cash_deposit,rma.fd_deposit,rma.fd_interestearned,rma.pda_amount,rma.commu_totalfodeposit, ");
-                // nse_pda_against_stocks appears twice in this sum, so it contributes double its
-                // value to totalcashtransferdata.
-                lcSelect = (lcSelect + "(rma.cash_bankdeposit+nse_pda_against_stocks+nse_pda_against_stocks+notional_cash_deposit+fd_deposit+fd_interestearned+pda_amount+(cash_ledgerbalance-cash_setoffledger)+cash_mtm - nonresult_cash) totalcashtransferdata, ");
+                lcSelect = (lcSelect + "(rma.cash_bankdeposit+nse_pda_against_stocks+notional_cash_deposit+fd_deposit+fd_interestearned+pda_amount+(cash_ledgerbalance-cash_setoffledger)+cash_mtm - nonresult_cash) totalcashtransferdata, ");
                 lcSelect = (lcSelect + "totalcreditforfo, rma.totalusablefo, rma.bse_equity_notusable, rma.nse_equity_notusable, rma.commu_dir_mfss, ");
                 lcSelect = (lcSelect + "rma.commu_dir_nsc, rma.reservedir_liquidmargin, nse_debtsignedimt nse_debtcollateral, bse_debtsignedimt bse_debtcollateral, rma.reservedir_placements, rma.exchangedirect, rma.intermediarydirect, ");
                 // creditcomponent is a constant 0 column. It keeps the column in the result set

@@ -56,7 +56,7 @@ namespace globalmarginreporting
             // Declared outside the try so the catch block can pass the query text built so far to
             // the error log. It starts empty, so a failure before any append logs an empty string
             // rather than null.
-            string lcMessage = string.Empty;
+            string lcSql = string.Empty;
 
             // From here the method returns either the filled table, which may have no rows, or
             // null after an exception.
@@ -64,39 +64,39 @@ namespace globalmarginreporting
             {
                 DataTable dt = new DataTable();
 
-                lcMessage = string.Empty;
+                lcSql = string.Empty;
 
                 // The query is one statement built from table fragments in this exact order.
                 // Moving, dropping or merging a call changes the SQL text, and several IDs recur,
                 // each occurrence being part of the text. Values are spliced in rather than bound
                 // as OracleParameter, so any new string value must pass through EscapeSqlLiteral
                 // before it is appended.
-                lcMessage += StringTable.ReadString(428504);
-                lcMessage += StringTable.ReadString(428547);
-                lcMessage += StringTable.ReadString(428638);
-                lcMessage += StringTable.ReadString(313490);
-                lcMessage += StringTable.ReadString(428727);
-                lcMessage += StringTable.ReadString(428826);
-                lcMessage += StringTable.ReadString(92698);
-                lcMessage += StringTable.ReadString(428909);
-                lcMessage += StringTable.ReadString(428998);
-                lcMessage += StringTable.ReadString(313490);
-                lcMessage += StringTable.ReadString(428727);
-                lcMessage += StringTable.ReadString(429077);
-                lcMessage += StringTable.ReadString(92698);
-                lcMessage += StringTable.ReadString(429186);
-                lcMessage += StringTable.ReadString(429301);
-                lcMessage += StringTable.ReadString(429382);
-                lcMessage += StringTable.ReadString(429445);
-                lcMessage += StringTable.ReadString(429532);
-                lcMessage += StringTable.ReadString(429653);
-                lcMessage += StringTable.ReadString(429766);
-                lcMessage += StringTable.ReadString(429877);
+                lcSql += StringTable.ReadString(428504);
+                lcSql += StringTable.ReadString(428547);
+                lcSql += StringTable.ReadString(428638);
+                lcSql += StringTable.ReadString(313490);
+                lcSql += StringTable.ReadString(428727);
+                lcSql += StringTable.ReadString(428826);
+                lcSql += StringTable.ReadString(92698);
+                lcSql += StringTable.ReadString(428909);
+                lcSql += StringTable.ReadString(428998);
+                lcSql += StringTable.ReadString(313490);
+                lcSql += StringTable.ReadString(428727);
+                lcSql += StringTable.ReadString(429077);
+                lcSql += StringTable.ReadString(92698);
+                lcSql += StringTable.ReadString(429186);
+                lcSql += StringTable.ReadString(429301);
+                lcSql += StringTable.ReadString(429382);
+                lcSql += StringTable.ReadString(429445);
+                lcSql += StringTable.ReadString(429532);
+                lcSql += StringTable.ReadString(429653);
+                lcSql += StringTable.ReadString(429766);
+                lcSql += StringTable.ReadString(429877);
                 // The firm number is inserted between fixed fragments in eight places. Each one
                 // has to stay escaped and use the same value, or different parts of the query
                 // would filter on different firms.
-                lcMessage += StringTable.ReadString(429980) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
-                lcMessage += StringTable.ReadString(430053);
+                lcSql += StringTable.ReadString(429980) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
+                lcSql += StringTable.ReadString(430053);
 
                 // Zero selects the range form, bounded by tdTranmindate. Any other value, not only
                 // 1, selects the single-day form, bounded by tdTransactiondate. tdTranmindate is
@@ -106,191 +106,191 @@ namespace globalmarginreporting
                     // DateTime.ToString applies the format from the table under the current
                     // culture, so any culture-sensitive specifiers in that format follow the
                     // thread's culture.
-                    lcMessage += StringTable.ReadString(430138) + tdTranmindate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
-                    lcMessage += StringTable.ReadString(430221);
+                    lcSql += StringTable.ReadString(430138) + tdTranmindate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
+                    lcSql += StringTable.ReadString(430221);
                 }
                 else
                 {
-                    lcMessage += StringTable.ReadString(114129) + tdTransactiondate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
-                    lcMessage += StringTable.ReadString(430391);
+                    lcSql += StringTable.ReadString(114129) + tdTransactiondate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
+                    lcSql += StringTable.ReadString(430391);
                 }
 
-                lcMessage += StringTable.ReadString(86472);
-                lcMessage += StringTable.ReadString(430521);
-                lcMessage += StringTable.ReadString(430592);
-                lcMessage += StringTable.ReadString(430667);
-                lcMessage += StringTable.ReadString(430708);
-                lcMessage += StringTable.ReadString(296370);
-                lcMessage += StringTable.ReadString(430910);
-                lcMessage += StringTable.ReadString(430965);
-                lcMessage += StringTable.ReadString(431064);
-                lcMessage += StringTable.ReadString(259166);
-                lcMessage += StringTable.ReadString(431161);
-                lcMessage += StringTable.ReadString(431262);
-                lcMessage += StringTable.ReadString(210886);
-                lcMessage += StringTable.ReadString(431347);
-                lcMessage += StringTable.ReadString(431438);
-                lcMessage += StringTable.ReadString(259166);
-                lcMessage += StringTable.ReadString(431519);
-                lcMessage += StringTable.ReadString(431620);
-                lcMessage += StringTable.ReadString(210886);
-                lcMessage += StringTable.ReadString(431731);
-                lcMessage += StringTable.ReadString(431848);
-                lcMessage += StringTable.ReadString(429382);
-                lcMessage += StringTable.ReadString(431931);
-                lcMessage += StringTable.ReadString(429532);
-                lcMessage += StringTable.ReadString(429653);
-                lcMessage += StringTable.ReadString(429766);
-                lcMessage += StringTable.ReadString(429877);
-                lcMessage += StringTable.ReadString(432020) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
+                lcSql += StringTable.ReadString(86472);
+                lcSql += StringTable.ReadString(430521);
+                lcSql += StringTable.ReadString(430592);
+                lcSql += StringTable.ReadString(430667);
+                lcSql += StringTable.ReadString(430708);
+                lcSql += StringTable.ReadString(296370);
+                lcSql += StringTable.ReadString(430910);
+                lcSql += StringTable.ReadString(430965);
+                lcSql += StringTable.ReadString(431064);
+                lcSql += StringTable.ReadString(259166);
+                lcSql += StringTable.ReadString(431161);
+                lcSql += StringTable.ReadString(431262);
+                lcSql += StringTable.ReadString(210886);
+                lcSql += StringTable.ReadString(431347);
+                lcSql += StringTable.ReadString(431438);
+                lcSql += StringTable.ReadString(259166);
+                lcSql += StringTable.ReadString(431519);
+                lcSql += StringTable.ReadString(431620);
+                lcSql += StringTable.ReadString(210886);
+                lcSql += StringTable.ReadString(431731);
+                lcSql += StringTable.ReadString(431848);
+                lcSql += StringTable.ReadString(429382);
+                lcSql += StringTable.ReadString(431931);
+                lcSql += StringTable.ReadString(429532);
+                lcSql += StringTable.ReadString(429653);
+                lcSql += StringTable.ReadString(429766);
+                lcSql += StringTable.ReadString(429877);
+                lcSql += StringTable.ReadString(432020) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
                 // tdTransactiondate is inserted here and further down whatever the flag is, so
                 // only the opening date bound differs between the two modes.
-                lcMessage += StringTable.ReadString(432089) + tdTransactiondate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
-                lcMessage += StringTable.ReadString(432174);
+                lcSql += StringTable.ReadString(432089) + tdTransactiondate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
+                lcSql += StringTable.ReadString(432174);
                 // The flag itself is also written into the SQL as its decimal text (7 gives "7"),
                 // so the database-side conditions see the same value the C# branches tested.
-                lcMessage += StringTable.ReadString(142763) + tnOnlyTdaybalance.ToString() + StringTable.ReadString(8191);
-                lcMessage += StringTable.ReadString(86472);
-                lcMessage += StringTable.ReadString(432338);
-                lcMessage += StringTable.ReadString(432409);
-                lcMessage += StringTable.ReadString(286205);
-                lcMessage += StringTable.ReadString(432484);
-                lcMessage += StringTable.ReadString(328015);
-                lcMessage += StringTable.ReadString(432682);
-                lcMessage += StringTable.ReadString(432745);
-                lcMessage += StringTable.ReadString(432852);
-                lcMessage += StringTable.ReadString(432957);
-                lcMessage += StringTable.ReadString(433121);
-                lcMessage += StringTable.ReadString(433202) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
-                lcMessage += StringTable.ReadString(433289) + tdTransactiondate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
-                lcMessage += StringTable.ReadString(433388) + tnOnlyTdaybalance.ToString() + StringTable.ReadString(8191);
-                lcMessage += StringTable.ReadString(86472);
-                lcMessage += StringTable.ReadString(433435);
-                lcMessage += StringTable.ReadString(433514);
-                lcMessage += StringTable.ReadString(433597);
-                lcMessage += StringTable.ReadString(433634);
-                lcMessage += StringTable.ReadString(433764);
-                lcMessage += StringTable.ReadString(433889);
-                lcMessage += StringTable.ReadString(434021);
-                lcMessage += StringTable.ReadString(434134) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
-                lcMessage += StringTable.ReadString(434237) + tdTransactiondate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
-                lcMessage += StringTable.ReadString(433388) + tnOnlyTdaybalance.ToString() + StringTable.ReadString(8191);
-                lcMessage += StringTable.ReadString(171704);
-                lcMessage += StringTable.ReadString(434367);
-                lcMessage += StringTable.ReadString(434472);
-                lcMessage += StringTable.ReadString(434573);
-                lcMessage += StringTable.ReadString(434612);
-                lcMessage += StringTable.ReadString(434663);
-                lcMessage += StringTable.ReadString(434784);
-                lcMessage += StringTable.ReadString(434901);
-                lcMessage += StringTable.ReadString(435022);
-                lcMessage += StringTable.ReadString(336663);
-                lcMessage += StringTable.ReadString(435131);
-                lcMessage += StringTable.ReadString(435236);
-                lcMessage += StringTable.ReadString(85961);
-                lcMessage += StringTable.ReadString(435337);
-                lcMessage += StringTable.ReadString(435382);
-                lcMessage += StringTable.ReadString(435509);
-                lcMessage += StringTable.ReadString(435604);
-                lcMessage += StringTable.ReadString(435651);
-                lcMessage += StringTable.ReadString(435736) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
-                lcMessage += StringTable.ReadString(435809);
-                lcMessage += StringTable.ReadString(372595);
-                lcMessage += StringTable.ReadString(435910);
-                lcMessage += StringTable.ReadString(81017);
-                lcMessage += StringTable.ReadString(435965);
-                lcMessage += StringTable.ReadString(436000);
-                lcMessage += StringTable.ReadString(436095);
-                lcMessage += StringTable.ReadString(436241);
-                lcMessage += StringTable.ReadString(436296) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
-                lcMessage += StringTable.ReadString(436377);
-                lcMessage += StringTable.ReadString(436476);
-                lcMessage += StringTable.ReadString(436577);
-                lcMessage += StringTable.ReadString(142804);
-                lcMessage += StringTable.ReadString(436680);
-                lcMessage += StringTable.ReadString(436745);
-                lcMessage += StringTable.ReadString(436770);
-                lcMessage += StringTable.ReadString(436821);
-                lcMessage += StringTable.ReadString(436896);
-                lcMessage += StringTable.ReadString(436969);
-                lcMessage += StringTable.ReadString(437127);
-                lcMessage += StringTable.ReadString(437385);
-                lcMessage += StringTable.ReadString(437444);
-                lcMessage += StringTable.ReadString(437537);
-                lcMessage += StringTable.ReadString(437675);
-                lcMessage += StringTable.ReadString(437807);
-                lcMessage += StringTable.ReadString(437957);
-                lcMessage += StringTable.ReadString(437984);
-                lcMessage += StringTable.ReadString(438087);
-                lcMessage += StringTable.ReadString(438178);
-                lcMessage += StringTable.ReadString(438299);
-                lcMessage += StringTable.ReadString(438416);
-                lcMessage += StringTable.ReadString(438548);
-                lcMessage += StringTable.ReadString(438673);
-                lcMessage += StringTable.ReadString(438803);
-                lcMessage += StringTable.ReadString(438935);
-                lcMessage += StringTable.ReadString(439083);
-                lcMessage += StringTable.ReadString(439190);
-                lcMessage += StringTable.ReadString(439289);
-                lcMessage += StringTable.ReadString(439392);
-                lcMessage += StringTable.ReadString(439487);
-                lcMessage += StringTable.ReadString(439608);
-                lcMessage += StringTable.ReadString(439697);
-                lcMessage += StringTable.ReadString(439802);
-                lcMessage += StringTable.ReadString(439843);
-                lcMessage += StringTable.ReadString(439997);
-                lcMessage += StringTable.ReadString(440082);
-                lcMessage += StringTable.ReadString(440129);
-                lcMessage += StringTable.ReadString(440319);
-                lcMessage += StringTable.ReadString(439802);
-                lcMessage += StringTable.ReadString(440394);
-                lcMessage += StringTable.ReadString(440540);
-                lcMessage += StringTable.ReadString(440082);
-                lcMessage += StringTable.ReadString(440631);
-                lcMessage += StringTable.ReadString(440827);
-                lcMessage += StringTable.ReadString(440910);
-                lcMessage += StringTable.ReadString(440955);
-                lcMessage += StringTable.ReadString(441105);
-                lcMessage += StringTable.ReadString(270893);
-                lcMessage += StringTable.ReadString(441194);
-                lcMessage += StringTable.ReadString(441388);
-                lcMessage += StringTable.ReadString(441435);
-                lcMessage += StringTable.ReadString(441480);
-                lcMessage += StringTable.ReadString(441638);
-                lcMessage += StringTable.ReadString(270893);
-                lcMessage += StringTable.ReadString(441733);
-                lcMessage += StringTable.ReadString(309308);
-                lcMessage += StringTable.ReadString(441933);
-                lcMessage += StringTable.ReadString(442018);
+                lcSql += StringTable.ReadString(142763) + tnOnlyTdaybalance.ToString() + StringTable.ReadString(8191);
+                lcSql += StringTable.ReadString(86472);
+                lcSql += StringTable.ReadString(432338);
+                lcSql += StringTable.ReadString(432409);
+                lcSql += StringTable.ReadString(286205);
+                lcSql += StringTable.ReadString(432484);
+                lcSql += StringTable.ReadString(328015);
+                lcSql += StringTable.ReadString(432682);
+                lcSql += StringTable.ReadString(432745);
+                lcSql += StringTable.ReadString(432852);
+                lcSql += StringTable.ReadString(432957);
+                lcSql += StringTable.ReadString(433121);
+                lcSql += StringTable.ReadString(433202) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
+                lcSql += StringTable.ReadString(433289) + tdTransactiondate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
+                lcSql += StringTable.ReadString(433388) + tnOnlyTdaybalance.ToString() + StringTable.ReadString(8191);
+                lcSql += StringTable.ReadString(86472);
+                lcSql += StringTable.ReadString(433435);
+                lcSql += StringTable.ReadString(433514);
+                lcSql += StringTable.ReadString(433597);
+                lcSql += StringTable.ReadString(433634);
+                lcSql += StringTable.ReadString(433764);
+                lcSql += StringTable.ReadString(433889);
+                lcSql += StringTable.ReadString(434021);
+                lcSql += StringTable.ReadString(434134) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
+                lcSql += StringTable.ReadString(434237) + tdTransactiondate.ToString(StringTable.ReadString(29619)) + StringTable.ReadString(29640);
+                lcSql += StringTable.ReadString(433388) + tnOnlyTdaybalance.ToString() + StringTable.ReadString(8191);
+                lcSql += StringTable.ReadString(171704);
+                lcSql += StringTable.ReadString(434367);
+                lcSql += StringTable.ReadString(434472);
+                lcSql += StringTable.ReadString(434573);
+                lcSql += StringTable.ReadString(434612);
+                lcSql += StringTable.ReadString(434663);
+                lcSql += StringTable.ReadString(434784);
+                lcSql += StringTable.ReadString(434901);
+                lcSql += StringTable.ReadString(435022);
+                lcSql += StringTable.ReadString(336663);
+                lcSql += StringTable.ReadString(435131);
+                lcSql += StringTable.ReadString(435236);
+                lcSql += StringTable.ReadString(85961);
+                lcSql += StringTable.ReadString(435337);
+                lcSql += StringTable.ReadString(435382);
+                lcSql += StringTable.ReadString(435509);
+                lcSql += StringTable.ReadString(435604);
+                lcSql += StringTable.ReadString(435651);
+                lcSql += StringTable.ReadString(435736) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
+                lcSql += StringTable.ReadString(435809);
+                lcSql += StringTable.ReadString(372595);
+                lcSql += StringTable.ReadString(435910);
+                lcSql += StringTable.ReadString(81017);
+                lcSql += StringTable.ReadString(435965);
+                lcSql += StringTable.ReadString(436000);
+                lcSql += StringTable.ReadString(436095);
+                lcSql += StringTable.ReadString(436241);
+                lcSql += StringTable.ReadString(436296) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
+                lcSql += StringTable.ReadString(436377);
+                lcSql += StringTable.ReadString(436476);
+                lcSql += StringTable.ReadString(436577);
+                lcSql += StringTable.ReadString(142804);
+                lcSql += StringTable.ReadString(436680);
+                lcSql += StringTable.ReadString(436745);
+                lcSql += StringTable.ReadString(436770);
+                lcSql += StringTable.ReadString(436821);
+                lcSql += StringTable.ReadString(436896);
+                lcSql += StringTable.ReadString(436969);
+                lcSql += StringTable.ReadString(437127);
+                lcSql += StringTable.ReadString(437385);
+                lcSql += StringTable.ReadString(437444);
+                lcSql += StringTable.ReadString(437537);
+                lcSql += StringTable.ReadString(437675);
+                lcSql += StringTable.ReadString(437807);
+                lcSql += StringTable.ReadString(437957);
+                lcSql += StringTable.ReadString(437984);
+                lcSql += StringTable.ReadString(438087);
+                lcSql += StringTable.ReadString(438178);
+                lcSql += StringTable.ReadString(438299);
+                lcSql += StringTable.ReadString(438416);
+                lcSql += StringTable.ReadString(438548);
+                lcSql += StringTable.ReadString(438673);
+                lcSql += StringTable.ReadString(438803);
+                lcSql += StringTable.ReadString(438935);
+                lcSql += StringTable.ReadString(439083);
+                lcSql += StringTable.ReadString(439190);
+                lcSql += StringTable.ReadString(439289);
+                lcSql += StringTable.ReadString(439392);
+                lcSql += StringTable.ReadString(439487);
+                lcSql += StringTable.ReadString(439608);
+                lcSql += StringTable.ReadString(439697);
+                lcSql += StringTable.ReadString(439802);
+                lcSql += StringTable.ReadString(439843);
+                lcSql += StringTable.ReadString(439997);
+                lcSql += StringTable.ReadString(440082);
+                lcSql += StringTable.ReadString(440129);
+                lcSql += StringTable.ReadString(440319);
+                lcSql += StringTable.ReadString(439802);
+                lcSql += StringTable.ReadString(440394);
+                lcSql += StringTable.ReadString(440540);
+                lcSql += StringTable.ReadString(440082);
+                lcSql += StringTable.ReadString(440631);
+                lcSql += StringTable.ReadString(440827);
+                lcSql += StringTable.ReadString(440910);
+                lcSql += StringTable.ReadString(440955);
+                lcSql += StringTable.ReadString(441105);
+                lcSql += StringTable.ReadString(270893);
+                lcSql += StringTable.ReadString(441194);
+                lcSql += StringTable.ReadString(441388);
+                lcSql += StringTable.ReadString(441435);
+                lcSql += StringTable.ReadString(441480);
+                lcSql += StringTable.ReadString(441638);
+                lcSql += StringTable.ReadString(270893);
+                lcSql += StringTable.ReadString(441733);
+                lcSql += StringTable.ReadString(309308);
+                lcSql += StringTable.ReadString(441933);
+                lcSql += StringTable.ReadString(442018);
 
                 // This is a second branch on the same flag. It has to stay in step with the one
                 // above, or the two parts of the statement would follow different modes.
                 if (tnOnlyTdaybalance == 0)
                 {
-                    lcMessage += StringTable.ReadString(442085);
+                    lcSql += StringTable.ReadString(442085);
                 }
                 else
                 {
-                    lcMessage += StringTable.ReadString(442156);
+                    lcSql += StringTable.ReadString(442156);
                 }
 
-                lcMessage += StringTable.ReadString(442237);
-                lcMessage += StringTable.ReadString(442369);
-                lcMessage += StringTable.ReadString(442505);
-                lcMessage += StringTable.ReadString(442590) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
-                lcMessage += StringTable.ReadString(442673);
-                lcMessage += StringTable.ReadString(442790);
-                lcMessage += StringTable.ReadString(442881);
-                lcMessage += StringTable.ReadString(443011);
-                lcMessage += StringTable.ReadString(443094);
-                lcMessage += StringTable.ReadString(443219);
-                lcMessage += StringTable.ReadString(443308) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
-                lcMessage += StringTable.ReadString(443393);
-                lcMessage += StringTable.ReadString(443510);
-                lcMessage += StringTable.ReadString(443555);
-                lcMessage += StringTable.ReadString(443628);
+                lcSql += StringTable.ReadString(442237);
+                lcSql += StringTable.ReadString(442369);
+                lcSql += StringTable.ReadString(442505);
+                lcSql += StringTable.ReadString(442590) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
+                lcSql += StringTable.ReadString(442673);
+                lcSql += StringTable.ReadString(442790);
+                lcSql += StringTable.ReadString(442881);
+                lcSql += StringTable.ReadString(443011);
+                lcSql += StringTable.ReadString(443094);
+                lcSql += StringTable.ReadString(443219);
+                lcSql += StringTable.ReadString(443308) + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + StringTable.ReadString(11354);
+                lcSql += StringTable.ReadString(443393);
+                lcSql += StringTable.ReadString(443510);
+                lcSql += StringTable.ReadString(443555);
+                lcSql += StringTable.ReadString(443628);
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(lcMessage, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // Fill leaves an already open connection open, which is why it is closed
                 // explicitly below.
                 var recordsRetreived = loLdcommon.moDataadapter.Fill(dt);
@@ -304,7 +304,7 @@ namespace globalmarginreporting
                     loLdcommon.gcConn.Close();
                 }
 
-                lcMessage = null;
+                lcSql = null;
 
                 return dt;
             }
@@ -326,7 +326,7 @@ namespace globalmarginreporting
                 loLdcommon.gcErrormessage = StringTable.ReadString(30199) + tr_Exception.Message + Environment.NewLine + StringTable.ReadString(30246) + MethodInfo.GetCurrentMethod().Name + StringTable.ReadString(30265) + lnMethodCodeLineNumber.ToString();
                 // Logs the firm, the user and the query text built so far alongside the composed
                 // message.
-                loLdcommon.WriteToErrorLog(StringTable.ReadString(443701), tr_Exception.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcMessage);
+                loLdcommon.WriteToErrorLog(StringTable.ReadString(443701), tr_Exception.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
 
                 // Close connection to Oracle
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)

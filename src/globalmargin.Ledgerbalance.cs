@@ -135,8 +135,8 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 int nR = loLdcommon.moDataadapter.Fill(loContape);
 
-                string TCNSEFOCODE = string.Empty;
-                string TCBSEFOCODE = string.Empty;
+                string lcFutsegcode = string.Empty;
+                string lcOptsegcode = string.Empty;
 
               
                 // Scans every row, and a later match overwrites an earlier one, so the last
@@ -155,7 +155,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                         {
                             if (Convert.ToString(loContape.Rows[I]["firmno"]).Trim().Length <= 3)
                             {
-                                TCNSEFOCODE = loContape.Rows[I]["firmno"].ToString();
+                                lcFutsegcode = loContape.Rows[I]["firmno"].ToString();
                                 continue;
                             }
 
@@ -168,7 +168,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                             {
                                 if (Convert.ToString(loContape.Rows[I]["firmno"]).Trim().Length <= 3)
                                 { 
-                                    TCBSEFOCODE = loContape.Rows[I]["firmno"].ToString();
+                                    lcOptsegcode = loContape.Rows[I]["firmno"].ToString();
                                     continue;
                                 }
                             }
@@ -178,13 +178,13 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                     else
                     {
                         
-                        // When rows exist, only NSE rows qualify: FUT rows set TCNSEFOCODE and OPT
-                        // rows set TCBSEFOCODE.
+                        // When rows exist, only NSE rows qualify: FUT rows set lcFutsegcode and OPT
+                        // rows set lcOptsegcode.
                         if (Convert.ToString(loContape.Rows[I]["commoncurtype"]) == "FUT")
                         {
                             if (Convert.ToString(loContape.Rows[I]["commonexch"]) == "NSE")
                             {
-                                TCNSEFOCODE = loContape.Rows[I]["commoncurcode"].ToString();
+                                lcFutsegcode = loContape.Rows[I]["commoncurcode"].ToString();
                                 continue;
                             }
                         }
@@ -193,7 +193,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                         {
                             if (Convert.ToString(loContape.Rows[I]["commonexch"]) == "NSE")
                             {
-                                TCBSEFOCODE = loContape.Rows[I]["commoncurcode"].ToString();
+                                lcOptsegcode = loContape.Rows[I]["commoncurcode"].ToString();
                                 continue;
                             }
                         }
@@ -307,15 +307,15 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 // For example, DR 500 and CR 200 give 300. Vouchers up to and including the
                 // finance date are counted.
                 lcSql = lcSql + " (SELECT ACID, SUM(NVL(DRAMT,0)-NVL(CRAMT,0)) BAL";
-                lcSql = lcSql + " FROM LEDGERDETAILS WHERE SEGCODE='" + SqlText(TCNSEFOCODE) + "'";
+                lcSql = lcSql + " FROM LEDGERDETAILS WHERE SEGCODE='" + SqlText(lcFutsegcode) + "'";
                 // "dd/MMM/yyyy" takes the month abbreviation from the current thread culture.
                 // Oracle then has to read that text in its own session date format to compare it
                 // with VOUCHERDT.
                 lcSql = lcSql + " AND VOUCHERDT<='" + tdFinancedate.ToString("dd/MMM/yyyy") + "'";
                 lcSql = lcSql + " GROUP BY ACID)";
-                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + " ON";
+                lcSql = lcSql + " SEG_" + SqlName(lcFutsegcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + ".ACID";
+                lcSql = lcSql + " SEG_" + SqlName(lcFutsegcode) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='FUT'";
 
                 lcSql = lcSql + " LEFT OUTER JOIN";
@@ -330,12 +330,12 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
 
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " (SELECT ACID, SUM(NVL(DRAMT,0)-NVL(CRAMT,0)) BAL";
-                lcSql = lcSql + " FROM LEDGERDETAILS WHERE SEGCODE='" + SqlText(TCBSEFOCODE) + "'";
+                lcSql = lcSql + " FROM LEDGERDETAILS WHERE SEGCODE='" + SqlText(lcOptsegcode) + "'";
                 lcSql = lcSql + " AND VOUCHERDT<='" + tdFinancedate.ToString("dd/MMM/yyyy") + "'";
                 lcSql = lcSql + " GROUP BY ACID)";
-                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + " ON";
+                lcSql = lcSql + " SEG_" + SqlName(lcOptsegcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + ".ACID";
+                lcSql = lcSql + " SEG_" + SqlName(lcOptsegcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH<>'NSE'";
 
@@ -399,11 +399,11 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 // The OTH balance covers every segment code not listed here, so that other
                 // segments are counted separately from the named ones. NOT IN excludes the empty
                 // literal as well when a code is null or empty.
-                lcSql = lcSql + " WHERE SEGCODE NOT IN ('" + SqlText(TCNSEFOCODE) + "','" + SqlText(TCBSEFOCODE) + "','" + SqlText(tcNsefocode) + "','";
+                lcSql = lcSql + " WHERE SEGCODE NOT IN ('" + SqlText(lcFutsegcode) + "','" + SqlText(lcOptsegcode) + "','" + SqlText(tcNsefocode) + "','";
                 lcSql = lcSql + SqlText(tcNsecurcode) + "','" + SqlText(tcMcxcurcode) + "','" + SqlText(tcBsefocode) + "','" + SqlText(tcMcxfocode) + "','" + SqlText(tcBsecurcode) + "')";
                 lcSql = lcSql + " AND VOUCHERDT<='" + tdFinancedate.ToString("dd/MMM/yyyy") + "'";
                 lcSql = lcSql + " GROUP BY ACID)";
-                lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(TCNSEFOCODE) + "','" + SqlText(TCBSEFOCODE) + "','" + SqlText(tcNsefocode) + "','";
+                lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(lcFutsegcode) + "','" + SqlText(lcOptsegcode) + "','" + SqlText(tcNsefocode) + "','";
                 lcSql = lcSql + SqlText(tcNsecurcode) + "','" + SqlText(tcMcxcurcode) + "','" + SqlText(tcBsefocode) + "','" + SqlText(tcMcxfocode) + "','" + SqlText(tcBsecurcode) + "')";
                 lcSql = lcSql + " AND 1=1";
                 lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP ON AC.FIRMNO=CP.FIRMNO LEFT OUTER JOIN CLIENT1 CLI ON AC.ACID=CLI.ACCAT";
@@ -559,9 +559,9 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                     lcSql = lcSql + " LEFT OUTER JOIN BOUNCEDEBITVIEW BDV ON BDV.ACID=AC.ACID";
                 }
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + " ON";
+                lcSql = lcSql + " SEG_" + SqlName(lcFutsegcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + ".ACID";
+                lcSql = lcSql + " SEG_" + SqlName(lcFutsegcode) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='FUT'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + " ON";
@@ -569,9 +569,9 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='OPT'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + " ON";
+                lcSql = lcSql + " SEG_" + SqlName(lcOptsegcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + ".ACID";
+                lcSql = lcSql + " SEG_" + SqlName(lcOptsegcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH<>'NSE'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
@@ -605,7 +605,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='BSECUR'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(TCNSEFOCODE) + "','" + SqlText(TCBSEFOCODE) + "','" + SqlText(tcNsefocode) + "','";
+                lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(lcFutsegcode) + "','" + SqlText(lcOptsegcode) + "','" + SqlText(tcNsefocode) + "','";
                 lcSql = lcSql + SqlText(tcNsecurcode) + "','" + SqlText(tcMcxcurcode) + "','" + SqlText(tcBsefocode) + "','" + SqlText(tcMcxfocode) + "','" + SqlText(tcBsecurcode) + "')";
                 lcSql = lcSql + " AND 1=1";
                 lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP ON AC.FIRMNO=CP.FIRMNO LEFT OUTER JOIN CLIENT1 CLI ON AC.ACID=CLI.ACCAT";
@@ -749,9 +749,9 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                     lcSql = lcSql + " LEFT OUTER JOIN BOUNCEDEBITVIEW BDV ON BDV.ACID=AC.ACID";
                 }
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + " ON";
+                lcSql = lcSql + " SEG_" + SqlName(lcFutsegcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " SEG_" + SqlName(TCNSEFOCODE) + ".ACID";
+                lcSql = lcSql + " SEG_" + SqlName(lcFutsegcode) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='FUT'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
                 lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + " ON";
@@ -759,9 +759,9 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " SEG_" + SqlName(tcBsefocode) + ".ACID";
                 lcSql = lcSql + " AND AC.COMMONCURTYPE='OPT'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + " ON";
+                lcSql = lcSql + " SEG_" + SqlName(lcOptsegcode) + " ON";
                 lcSql = lcSql + " AC.ACID=";
-                lcSql = lcSql + " SEG_" + SqlName(TCBSEFOCODE) + ".ACID";
+                lcSql = lcSql + " SEG_" + SqlName(lcOptsegcode) + ".ACID";
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH<>'NSE'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
@@ -795,7 +795,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + " AND AC.FIRMNO IS NOT NULL";
                 lcSql = lcSql + " AND AC.COMMONEXCH='BSECUR'";
                 lcSql = lcSql + " LEFT OUTER JOIN";
-                lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(TCNSEFOCODE) + "','" + SqlText(TCBSEFOCODE) + "','" + SqlText(tcNsefocode) + "','";
+                lcSql = lcSql + " OTH ON AC.ACID=OTH.ACID AND OTH.SEGCODE NOT IN ('" + SqlText(lcFutsegcode) + "','" + SqlText(lcOptsegcode) + "','" + SqlText(tcNsefocode) + "','";
                 lcSql = lcSql + SqlText(tcNsecurcode) + "','" + SqlText(tcMcxcurcode) + "','" + SqlText(tcBsefocode) + "','" + SqlText(tcMcxfocode) + "','" + SqlText(tcBsecurcode) + "')";
                 lcSql = lcSql + " AND 1=1";
                 lcSql = lcSql + " LEFT OUTER JOIN COMPANYPARAMETER CP ON AC.FIRMNO=CP.FIRMNO LEFT OUTER JOIN CLIENT1 CLI ON AC.ACID=CLI.ACCAT";

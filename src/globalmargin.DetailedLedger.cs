@@ -55,10 +55,10 @@ namespace globalmarginreporting
 
                 //--14-12-23
                 string lcFinsorting = loLdcommon.gcFinancialsorting.Trim();
-                string lctRuption = null;
+                string lcFinancialsort = null;
                 // This value is inserted into the query three times further down, so the sort
                 // choice made here applies to each of those fragments.
-                lctRuption = lcFinsorting == lmz.MED018 ? lmz.A66422 : lmz.A66801;
+                lcFinancialsort = lcFinsorting == lmz.MED018 ? lmz.A66422 : lmz.A66801;
                 
                 lcSqlstatement = lmz.A114534;
                 lcSqlstatement = lcSqlstatement + lmz.A114615;
@@ -136,7 +136,7 @@ namespace globalmarginreporting
                 // bound parameters. Both use the same format string, lmz.A2323.
                 lcSqlstatement = lcSqlstatement + lmz.A121332 + tdFinancedate.ToString(lmz.A2323) + lmz.A143212;
                 lcSqlstatement = lcSqlstatement + lmz.A121413 + tdMtmFinancedate.ToString(lmz.A2323) + lmz.A128133;
-                // The fragment added here and the branch at line 133 both test tnNetMtmcredit ==
+                // The fragment added here and the branch below both test tnNetMtmcredit ==
                 // 0. A change to one condition must be matched in the other, or the query text
                 // becomes inconsistent.
                 if (tnNetMtmcredit == 0)
@@ -180,7 +180,7 @@ namespace globalmarginreporting
                 lcSqlstatement = lcSqlstatement + lmz.A124253;
                 lcSqlstatement = lcSqlstatement + lmz.A124284;
                 lcSqlstatement = lcSqlstatement + lmz.A124353;
-                // lmz.A123636 is appended here a second time, the same fragment as at line 154.
+                // lmz.A123636 is appended here a second time, the same fragment as above.
                 lcSqlstatement = lcSqlstatement + lmz.A123636;
                 lcSqlstatement = lcSqlstatement + lmz.A124402;
                 lcSqlstatement = lcSqlstatement + lmz.A124626;
@@ -190,14 +190,14 @@ namespace globalmarginreporting
                 lcSqlstatement = lcSqlstatement + lmz.A125700;
                 lcSqlstatement = lcSqlstatement + lmz.A125769;
                 lcSqlstatement = lcSqlstatement + lmz.A125818;
-                lcSqlstatement = lcSqlstatement + lmz.A125952 + lctRuption;
+                lcSqlstatement = lcSqlstatement + lmz.A125952 + lcFinancialsort;
                 lcSqlstatement = lcSqlstatement + lmz.A126011;
                 lcSqlstatement = lcSqlstatement + lmz.A126062;
-                lcSqlstatement = lcSqlstatement + lmz.A126192 + lctRuption;
+                lcSqlstatement = lcSqlstatement + lmz.A126192 + lcFinancialsort;
                 lcSqlstatement = lcSqlstatement + lmz.A126237;
                 lcSqlstatement = lcSqlstatement + lmz.A126304;
                 lcSqlstatement = lcSqlstatement + lmz.A126337;
-                lcSqlstatement = lcSqlstatement + lmz.A126367 + lctRuption;
+                lcSqlstatement = lcSqlstatement + lmz.A126367 + lcFinancialsort;
                 lcSqlstatement = lcSqlstatement + lmz.A126448;
                 lcSqlstatement = lcSqlstatement + lmz.A126491;
                 lcSqlstatement = lcSqlstatement + lmz.A126581;
@@ -318,9 +318,9 @@ namespace globalmarginreporting
                 }
 
                 loLdcommon.gcErrormessage = lmz.MED067 + ex.Message + System.Environment.NewLine + lmz.ME5060 + System.Reflection.MethodBase.GetCurrentMethod().Name  + lmz.MED066 + lnResult.ToString();
-               // lcSqlstatement holds the query built so far when the failure came before line
-               // 242, and null if it came after. So the log carries the failing SQL only for build
-               // and fill errors.
+               // lcSqlstatement holds the query built so far when the failure came before it is
+               // cleared after the row loop, and null if it came after. So the log carries the
+               // failing SQL only for build and fill errors.
                loLdcommon.WriteToErrorLog(lmz.A128386, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlstatement);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();

@@ -3,7 +3,6 @@ using System.Data;
 using Microsoft.VisualBasic;
 using Oracle.ManagedDataAccess.Client;
 using Ldcommon;
-using globalmarginreporting;
 
 namespace globalmarginreporting
 {
@@ -180,7 +179,7 @@ public partial class globalmargin : BLL.BllDisposable
 						// This must be added before Fill because the query text contains the
 						// :firmnumber placeholder.
 						loDataadapter.SelectCommand.Parameters.Add("firmnumber", (object)loLdcommon.gcFirmnumber ?? DBNull.Value);
-						int lnRow = loLdcommon.moDataadapter.Fill(loDt);
+						loLdcommon.moDataadapter.Fill(loDt);
 					}
                     finally
                     {
@@ -197,52 +196,50 @@ public partial class globalmargin : BLL.BllDisposable
 
 					int i;
 					{
-						var withBlock = loDt;
-						int loopTo = withBlock.Rows.Count - 1;
-						for (i = 0; i <= loopTo; i++)
+						for (i = 0; i <= loDt.Rows.Count - 1; i++)
 						{
 							// Rows whose opt is "O" keep whatever NUMSERIES the query returned;
 							// only other rows get a label built here.
-							if (Convert.ToString(withBlock.Rows[i]["opt"]).Trim() != "O")
+							if (Convert.ToString(loDt.Rows[i]["opt"]).Trim() != "O")
 							{
 								// A fincriteriaindex of -1 also leaves NUMSERIES untouched.
 								// Convert.ToInt32 throws on a null value, which lands in the
 								// general catch and leaves tblPeakLedger as it was.
-								if (Convert.ToInt32(withBlock.Rows[i]["fincriteriaindex"]) != -1)
+								if (Convert.ToInt32(loDt.Rows[i]["fincriteriaindex"]) != -1)
 								{
 									// Index 1 marks the four range values as encrypted, so each is
 									// passed through TranslateText with the session id; any other index
 									// uses the stored values as they are.
-									if (Convert.ToInt32(withBlock.Rows[i]["fincriteriaindex"]) == 1)
+									if (Convert.ToInt32(loDt.Rows[i]["fincriteriaindex"]) == 1)
 									{
-										lcFrom = TranslateText(withBlock.Rows[i]["FROMLEDGER"].ToString(), tnDatasessionid, loLdcommon);
-										lcTo = TranslateText(withBlock.Rows[i]["TOLEDGER"].ToString(), tnDatasessionid, loLdcommon);
-										lcSlnoFrom = TranslateText(withBlock.Rows[i]["FSLNO"].ToString(), tnDatasessionid, loLdcommon);
-										lcSlnoTo = TranslateText(withBlock.Rows[i]["TSLNO"].ToString(), tnDatasessionid, loLdcommon);
+										lcFrom = TranslateText(loDt.Rows[i]["FROMLEDGER"].ToString(), tnDatasessionid, loLdcommon);
+										lcTo = TranslateText(loDt.Rows[i]["TOLEDGER"].ToString(), tnDatasessionid, loLdcommon);
+										lcSlnoFrom = TranslateText(loDt.Rows[i]["FSLNO"].ToString(), tnDatasessionid, loLdcommon);
+										lcSlnoTo = TranslateText(loDt.Rows[i]["TSLNO"].ToString(), tnDatasessionid, loLdcommon);
 									}
 									else
 									{
-										lcFrom = Convert.ToString(withBlock.Rows[i]["FROMLEDGER"]);
-										lcTo = Convert.ToString(withBlock.Rows[i]["TOLEDGER"]);
-										lcSlnoFrom = Convert.ToString(withBlock.Rows[i]["FSLNO"]);
-										lcSlnoTo = Convert.ToString(withBlock.Rows[i]["TSLNO"]);
+										lcFrom = Convert.ToString(loDt.Rows[i]["FROMLEDGER"]);
+										lcTo = Convert.ToString(loDt.Rows[i]["TOLEDGER"]);
+										lcSlnoFrom = Convert.ToString(loDt.Rows[i]["FSLNO"]);
+										lcSlnoTo = Convert.ToString(loDt.Rows[i]["TSLNO"]);
 									}
 									// Each part is trimmed and followed by a hyphen, so the label
 									// always ends in one; for example, from 10, to 20, serial 1 to
 									// 5 gives "10-20-1-5-".
-									withBlock.Rows[i]["NUMSERIES"] = lcFrom.Trim() + "-" + lcTo.Trim() + "-" + lcSlnoFrom.Trim() + "-" + lcSlnoTo.Trim() + "-";
+									loDt.Rows[i]["NUMSERIES"] = lcFrom.Trim() + "-" + lcTo.Trim() + "-" + lcSlnoFrom.Trim() + "-" + lcSlnoTo.Trim() + "-";
 								}
 							}
 						}
 						// Changes are accepted before the range columns are removed, so the copied
 						// table carries no pending row edits.
-						withBlock.AcceptChanges();
+						loDt.AcceptChanges();
 						// The raw and still-encrypted range columns are dropped once NUMSERIES is
 						// built, so they never reach tblPeakLedger.
-						withBlock.Columns.Remove("FROMLEDGER");
-						withBlock.Columns.Remove("TOLEDGER");
-						withBlock.Columns.Remove("FSLNO");
-						withBlock.Columns.Remove("TSLNO");
+						loDt.Columns.Remove("FROMLEDGER");
+						loDt.Columns.Remove("TOLEDGER");
+						loDt.Columns.Remove("FSLNO");
+						loDt.Columns.Remove("TSLNO");
 
                         // The error message is cleared only after a successful load. tblPeakLedger
                         // is replaced only here, so after any failure the caller still sees the
@@ -258,9 +255,9 @@ public partial class globalmargin : BLL.BllDisposable
 				
 			}
 
-			catch (System.Threading.ThreadAbortException teLong)
+			catch (System.Threading.ThreadAbortException ex)
 			{
-				loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, teLong.StackTrace, loLdcommon.gcErrormessage, "", "", "");
+				loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, "", "", "");
 			}
 			catch (System.Data.OperationAbortedException ex)
 			{

@@ -44,9 +44,8 @@ namespace globalmarginreporting
 			string lcSql = String.Empty;
 			try
 			{
-				DataTable loExecutesqlCommand = new DataTable();
+				DataTable loClients = new DataTable();
 				DataTable loClosingpoa = new DataTable();
-				int lnOk = 0;
 
 				lcSql = string.Empty;
 				lcSql = "select IBSClientCategory CLIENTTYPE," + Environment.NewLine;
@@ -59,7 +58,7 @@ namespace globalmarginreporting
 				loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
 				loLdcommon.moDataadapter.SelectCommand.BindByName = true;
 				AddTextBind(loLdcommon.moDataadapter.SelectCommand, "firmno", loLdcommon.gcFirmnumber);
-				lnOk = loLdcommon.moDataadapter.Fill(loClosingpoa);
+				loLdcommon.moDataadapter.Fill(loClosingpoa);
 				// Throws when the firm has no commonmaster row (Rows[0]), and the outer catch turns
 				// it into an error message and closes the connection. The freeze flag Y reads as 1.
 				int lnfreeze = Convert.ToString(loClosingpoa.Rows[0]["freeze"]) == "Y" ? 1 : 0;
@@ -94,7 +93,7 @@ namespace globalmarginreporting
 				// in pcfirms.
 				AddTextBind(loLdcommon.moDataadapter.SelectCommand, "nsefo", tcNsefocode);
 				AddTextBind(loLdcommon.moDataadapter.SelectCommand, "nsecur", tcNsecurcode);
-				int lnok1 = loLdcommon.moDataadapter.Fill(loExecutesqlCommand);
+				loLdcommon.moDataadapter.Fill(loClients);
 				string lcOtherfirms = String.Empty;
 				// Builds an INSERT ALL text with one POAEXCLUDECLIENT row per client found above.
 				// It is named :client0, :client1 and so on in row order, matching the bind loop
@@ -104,21 +103,21 @@ namespace globalmarginreporting
 				if (tnPersonalpoastocks == 1)
 				{
 					lcOtherfirms = lcOtherfirms + "INSERT ALL" + Environment.NewLine;
-					bool loExecutecommand1 = true;
-					int lnRecordCount1 = 0;
-					while (lnRecordCount1 <= loExecutesqlCommand.Rows.Count - 1)
+					bool lpFirstrow = true;
+					int lnClient = 0;
+					while (lnClient <= loClients.Rows.Count - 1)
 					{
-						if (loExecutecommand1)
+						if (lpFirstrow)
 						{
-							lcOtherfirms = lcOtherfirms + "INTO POAEXCLUDECLIENT(client) VALUES (^~:client" + lnRecordCount1.ToString() + "~^)" + Environment.NewLine;
-							loExecutecommand1 = false;
+							lcOtherfirms = lcOtherfirms + "INTO POAEXCLUDECLIENT(client) VALUES (^~:client" + lnClient.ToString() + "~^)" + Environment.NewLine;
+							lpFirstrow = false;
 						}
 						else
 						{
-							lcOtherfirms = lcOtherfirms + "INTO POAEXCLUDECLIENT(client) VALUES (^`:client" + lnRecordCount1.ToString() + "`^)" + Environment.NewLine;
+							lcOtherfirms = lcOtherfirms + "INTO POAEXCLUDECLIENT(client) VALUES (^`:client" + lnClient.ToString() + "`^)" + Environment.NewLine;
 						}
 
-						lnRecordCount1++;
+						lnClient++;
 					}
 					lcOtherfirms = lcOtherfirms + "select 1 from dual";
 				}
@@ -1291,9 +1290,9 @@ namespace globalmarginreporting
 					AddTextBind(loSelectCommand, "nmce", tcNmceexchange);
 					// Binds :client0, :client1 and so on in the same row order used to build
 					// lcOtherfirms. Each index must match the text.
-					for (int lnClient = 0; lnClient < loExecutesqlCommand.Rows.Count; lnClient++)
+					for (int lnClient = 0; lnClient < loClients.Rows.Count; lnClient++)
 					{
-						AddTextBind(loSelectCommand, "client" + lnClient.ToString(), Convert.ToString(loExecutesqlCommand.Rows[lnClient]["client"]));
+						AddTextBind(loSelectCommand, "client" + lnClient.ToString(), Convert.ToString(loClients.Rows[lnClient]["client"]));
 					}
 					// The INSERT ALL statements are run through Fill, so any rows written go
 					// through the adapter's command. loClosingpoa2 gets whatever result set comes
@@ -1316,17 +1315,17 @@ namespace globalmarginreporting
 				// The result is copied before the working tables are disposed, so tblPoavalue
 				// survives the cleanup below.
 				tblPoavalue = loClosingpoa2.Copy();
-				if ((object)(loExecutesqlCommand) != null)
+				if (loClients != null)
 				{
-					loExecutesqlCommand.Dispose();
-					loExecutesqlCommand = null;
+					loClients.Dispose();
+					loClients = null;
 				}
-				if ((object)(loClosingpoa) != null)
+				if (loClosingpoa != null)
 				{
 					loClosingpoa.Dispose();
 					loClosingpoa = null;
 				}
-				if ((object)(loClosingpoa2) != null)
+				if (loClosingpoa2 != null)
 				{
 					loClosingpoa2.Dispose();
 					loClosingpoa2 = null;

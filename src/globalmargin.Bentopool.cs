@@ -54,18 +54,18 @@ namespace globalmarginreporting {
                 // Any nonzero count counts as hedged. A count above 32767 makes ToInt16 throw
                 // OverflowException, which the general catch handles.
                 short lnHedge = System.Convert.ToInt16(loFoExchange.Rows[0]["hedge"]);
-                string lcHoldamount = string.Empty;
+                string lcCashsymbolfilter = string.Empty;
                 // The stock filter applies only when tnPersonalpoastocks is 1. The NSE F&O code
                 // takes precedence, and the NSE currency code is used only when the F&O code is
                 // null or empty. When both are empty, no filter is added.
                 if ((tnPersonalpoastocks == 1)) {
                     if ((string.IsNullOrEmpty(tcNsefocode) == false)) {
-                        lcHoldamount = (lcHoldamount + (" and cashsymbol =\'" 
+                        lcCashsymbolfilter = (lcCashsymbolfilter + (" and cashsymbol =\'" 
                                     + (EscapeSqlValue(tcNsefocode) + "\'")));
                     }
                     else {
                         if ((string.IsNullOrEmpty(tcNsecurcode) == false)) {
-                            lcHoldamount = (lcHoldamount + (" and cashsymbol =\'" 
+                            lcCashsymbolfilter = (lcCashsymbolfilter + (" and cashsymbol =\'" 
                                         + (EscapeSqlValue(tcNsecurcode) + "\'")));
                         }
                     }
@@ -80,9 +80,9 @@ namespace globalmarginreporting {
                 lcSelect = (lcSelect + "a.rec_type in (\'30\') and a.segment in (\'D\',\'U\',\'F\',\'O\') and a.short_quantity>0 ");
                 lcSelect = (lcSelect + (" and a.firmnumber=\'" 
                             + (lcFirmnumber + "\'")));
-                lcSelect = (lcSelect + lcHoldamount);
+                lcSelect = (lcSelect + lcCashsymbolfilter);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelect, loLdcommon.gcConn);
-                int lnCnt = loLdcommon.moDataadapter.Fill(loTable1);
+                loLdcommon.moDataadapter.Fill(loTable1);
                 string lcTNsecurcode = string.Empty;
                 int lnOuter = 0;
                 // The last row that matches wins, because each match overwrites lcTNsecurcode.
@@ -115,12 +115,12 @@ namespace globalmarginreporting {
                     // and B the result is ('A','B'), and with no rows it is (). Each symbol is
                     // escaped before quoting.
                     lcList = (lcList + "(\'");
-                    bool bool1 = true;
+                    bool lpFirstrow = true;
                     for (lnOuter = 0; (lnOuter <= (loTable1.Rows.Count - 1)); lnOuter = (lnOuter + 1)) {
-                        if (bool1) {
+                        if (lpFirstrow) {
                             lcList = (lcList + ("\'" 
                                         + (EscapeSqlValue(System.Convert.ToString(loTable1.Rows[lnOuter]["symbol"])) + "\'")));
-                            bool1 = false;
+                            lpFirstrow = false;
                         }
                         else {
                             lcList = (lcList + (",\'" 
@@ -373,7 +373,7 @@ namespace globalmarginreporting {
                 string lcConnection = (StringTable.Get(164516) + (loLdcommon.gcSqlsource + (StringTable.Get(164541) + (loLdcommon.gcUserid + (StringTable.Get(164560) + (loLdcommon.gcPassword + StringTable.Get(164581)))))));
                 using (OracleDataAdapter loAdapter = new OracleDataAdapter(lcSelect, lcConnection)) {
                     loLdcommon.moDataadapter = loAdapter;
-                    int lnCnt1 = loLdcommon.moDataadapter.Fill(loTable);
+                    loLdcommon.moDataadapter.Fill(loTable);
                 }
                 // A copy is stored so that tblBentopool stays independent of loTable, which is
                 // disposed on the next line.

@@ -13,7 +13,7 @@ namespace globalmarginreporting
 	{
 		public bool globalmarginsave(ldclasslibrary loLdcommon, DateTime tdTransactiondate, string tcXmlmarginfile, string tcMarginbreakupXmlfile, string tcFilepath, ldclasslibrary loLdAddon)
 		{
-			OracleTransaction logisticstranmgr= default(OracleTransaction);
+			OracleTransaction loTransaction = default(OracleTransaction);
 			System.IO.StreamWriter loSw = default(System.IO.StreamWriter);
 			string lcSql = string.Empty;
 			DataTable ldtEnvparameter;
@@ -28,7 +28,7 @@ namespace globalmarginreporting
 			// not disposed here.
 			if (loLdcommon.gcConn.State != ConnectionState.Open)
 			{
-				loLdcommon.gcErrormessage = Convert.ToString("Unable to connect to Oracle Database");
+				loLdcommon.gcErrormessage = "Unable to connect to Oracle Database";
 				return false;
 			}
 
@@ -37,7 +37,7 @@ namespace globalmarginreporting
 			{
 				if (Environment.Is64BitProcess == false)
 				{
-					loLdcommon.gcErrormessage = Convert.ToString("Load Client is not loaded properly. Contact Support Team");
+					loLdcommon.gcErrormessage = "Load Client is not loaded properly. Contact Support Team";
 					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open) // CONNECTION STILL OPEN
 					{
 						loLdcommon.gcConn.Close();
@@ -50,7 +50,7 @@ namespace globalmarginreporting
 			{
 				if (System.IO.File.Exists(tcXmlmarginfile) == false)
 				{
-					loLdcommon.gcErrormessage = Convert.ToString("XML File-'" + tcXmlmarginfile.Trim() + "' does not exist");
+					loLdcommon.gcErrormessage = "XML File-'" + tcXmlmarginfile.Trim() + "' does not exist";
 					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open) // CONNECTION STILL OPEN
 					{
 						loLdcommon.gcConn.Close();
@@ -59,7 +59,7 @@ namespace globalmarginreporting
 				}
 				if (System.IO.File.Exists(tcMarginbreakupXmlfile) == false)
 				{
-					loLdcommon.gcErrormessage = Convert.ToString("XML File-'" + tcMarginbreakupXmlfile.Trim() + "' does not exist");
+					loLdcommon.gcErrormessage = "XML File-'" + tcMarginbreakupXmlfile.Trim() + "' does not exist";
 					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open) // CONNECTION STILL OPEN
 					{
 						loLdcommon.gcConn.Close();
@@ -96,7 +96,7 @@ namespace globalmarginreporting
 
 				if (loLdcommon.Createdirectory(tcFilepath) == false)
 				{
-					loLdcommon.gcErrormessage = Convert.ToString("Could not create data folder");
+					loLdcommon.gcErrormessage = "Could not create data folder";
 					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open) // CONNECTION STILL OPEN
 					{
 						loLdcommon.gcConn.Close();
@@ -126,7 +126,7 @@ namespace globalmarginreporting
 						// Unmatched segments get four fields only. Convert.ToString of DBNull
 						// gives an empty string, so the line ends in a bare caret, e.g.
 						// date^glsegid^qnos^.
-						loSw.WriteLine(Convert.ToString(tdTransactiondate.ToString("dd/MM/yyyy")) + "^" + Convert.ToString(ldtBreakupdata.Rows[lnCount]["glsegid"]) + "^" + Convert.ToString(Convert.ToDouble(ldtBreakupdata.Rows[lnCount]["qnos"])) + "^" + Convert.ToString(System.DBNull.Value));
+						loSw.WriteLine(tdTransactiondate.ToString("dd/MM/yyyy") + "^" + Convert.ToString(ldtBreakupdata.Rows[lnCount]["glsegid"]) + "^" + Convert.ToString(Convert.ToDouble(ldtBreakupdata.Rows[lnCount]["qnos"])) + "^" + Convert.ToString(System.DBNull.Value));
 					}
 					else if (lnValue == 1)
 					{
@@ -135,14 +135,14 @@ namespace globalmarginreporting
 						// each followed by a caret. That is 16 fields plus a trailing caret. A
 						// null or non-numeric value in any compared column makes Convert.ToDecimal
 						// throw.
-						loSw.WriteLine(Convert.ToString(tdTransactiondate.ToString("dd/MM/yyyy")) + "^" + Convert.ToString(ldtBreakupdata.Rows[lnCount]["glsegid"]) + "^" + Convert.ToString(Convert.ToDouble(ldtBreakupdata.Rows[lnCount]["qnos"])) + "^" + (Convert.ToDecimal(loRow["prqn1st"]) > Convert.ToDecimal(loRow["qn1st"]) || Convert.ToDecimal(loRow["prqn2nd"]) > Convert.ToDecimal(loRow["qn2nd"]) || Convert.ToDecimal(loRow["prqn3rd"]) > Convert.ToDecimal(loRow["qn3rd"]) || Convert.ToDecimal(loRow["prqn4th"]) > Convert.ToDecimal(loRow["qn4th"]) || Convert.ToDecimal(loRow["prsnos1st"]) > Convert.ToDecimal(loRow["sn1st"]) || Convert.ToDecimal(loRow["prsnos2nd"]) > Convert.ToDecimal(loRow["sn2nd"]) ? "" : "") + "^" + Convert.ToString(loRow["prqn1st"]) + "^" + Convert.ToString(loRow["qn1st"]) + "^" + Convert.ToString(loRow["prqn2nd"]) + "^" + Convert.ToString(loRow["qn2nd"]) + "^" + Convert.ToString(loRow["prqn3rd"]) + "^" + Convert.ToString(loRow["qn3rd"]) + "^" + Convert.ToString(loRow["prqn4th"]) + "^" + Convert.ToString(loRow["qn4th"]) + "^" + Convert.ToString(loRow["prsnos1st"]) + "^" + Convert.ToString(loRow["sn1st"]) + "^" + Convert.ToString(loRow["prsnos2nd"]) + "^" + Convert.ToString(loRow["sn2nd"]) + "^");
+						loSw.WriteLine(tdTransactiondate.ToString("dd/MM/yyyy") + "^" + Convert.ToString(ldtBreakupdata.Rows[lnCount]["glsegid"]) + "^" + Convert.ToString(Convert.ToDouble(ldtBreakupdata.Rows[lnCount]["qnos"])) + "^" + (Convert.ToDecimal(loRow["prqn1st"]) > Convert.ToDecimal(loRow["qn1st"]) || Convert.ToDecimal(loRow["prqn2nd"]) > Convert.ToDecimal(loRow["qn2nd"]) || Convert.ToDecimal(loRow["prqn3rd"]) > Convert.ToDecimal(loRow["qn3rd"]) || Convert.ToDecimal(loRow["prqn4th"]) > Convert.ToDecimal(loRow["qn4th"]) || Convert.ToDecimal(loRow["prsnos1st"]) > Convert.ToDecimal(loRow["sn1st"]) || Convert.ToDecimal(loRow["prsnos2nd"]) > Convert.ToDecimal(loRow["sn2nd"]) ? "" : "") + "^" + Convert.ToString(loRow["prqn1st"]) + "^" + Convert.ToString(loRow["qn1st"]) + "^" + Convert.ToString(loRow["prqn2nd"]) + "^" + Convert.ToString(loRow["qn2nd"]) + "^" + Convert.ToString(loRow["prqn3rd"]) + "^" + Convert.ToString(loRow["qn3rd"]) + "^" + Convert.ToString(loRow["prqn4th"]) + "^" + Convert.ToString(loRow["qn4th"]) + "^" + Convert.ToString(loRow["prsnos1st"]) + "^" + Convert.ToString(loRow["sn1st"]) + "^" + Convert.ToString(loRow["prsnos2nd"]) + "^" + Convert.ToString(loRow["sn2nd"]) + "^");
 					}
 					else
 					{
 						// The long layout repeats prqns once against each of qn1 to qn6. It then
 						// has the same six pairs as layout 1, and two time pairs, for 32 fields.
 						// Times are written in seconds, so hh 1, mm 30, ss 0 is written as 5400.
-						loSw.WriteLine(Convert.ToString(tdTransactiondate.ToString("dd/MM/yyyy")) + "^" + Convert.ToString(ldtBreakupdata.Rows[lnCount]["glsegid"]) + "^" + Convert.ToString(Convert.ToDouble(ldtBreakupdata.Rows[lnCount]["qnos"])) + "^" + (Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn1"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn2"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn3"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn4"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn5"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn6"]) || Convert.ToDecimal(loRow["prqn1st"]) > Convert.ToDecimal(loRow["qn1st"]) || Convert.ToDecimal(loRow["prqn2nd"]) > Convert.ToDecimal(loRow["qn2nd"]) || Convert.ToDecimal(loRow["prqn3rd"]) > Convert.ToDecimal(loRow["qn3rd"]) || Convert.ToDecimal(loRow["prqn4th"]) > Convert.ToDecimal(loRow["qn4th"]) || Convert.ToDecimal(loRow["prsnos1st"]) > Convert.ToDecimal(loRow["sn1st"]) || Convert.ToDecimal(loRow["prsnos2nd"]) > Convert.ToDecimal(loRow["sn2nd"]) || Convert.ToDecimal(Convert.ToDecimal(loRow["hh"]) * 3600 + Convert.ToDecimal(loRow["mm"]) * 60 + Convert.ToDecimal(loRow["ss"])) > Convert.ToDecimal(loRow["prhhs"]) || Convert.ToDecimal(Convert.ToDecimal(loRow["prhh"]) * 3600 + Convert.ToDecimal(loRow["prmm"]) * 60 + Convert.ToDecimal(loRow["prss"])) > Convert.ToDecimal(loRow["hhs"]) ? "" : "") + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn1"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn2"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn3"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn4"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn5"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn6"]) + "^" + Convert.ToString(loRow["prqn1st"]) + "^" + Convert.ToString(loRow["qn1st"]) + "^" + Convert.ToString(loRow["prqn2nd"]) + "^" + Convert.ToString(loRow["qn2nd"]) + "^" + Convert.ToString(loRow["prqn3rd"]) + "^" + Convert.ToString(loRow["qn3rd"]) + "^" + Convert.ToString(loRow["prqn4th"]) + "^" + Convert.ToString(loRow["qn4th"]) + "^" + Convert.ToString(loRow["prsnos1st"]) + "^" + Convert.ToString(loRow["sn1st"]) + "^" + Convert.ToString(loRow["prsnos2nd"]) + "^" + Convert.ToString(loRow["sn2nd"]) + "^" + Convert.ToString(Convert.ToDouble(loRow["hh"]) * 3600 + Convert.ToDouble(loRow["mm"]) * 60 + Convert.ToDouble(loRow["ss"])) + "^" + Convert.ToString(loRow["prhhs"]) + "^" + Convert.ToString(Convert.ToDouble(loRow["prhh"]) * 3600 + Convert.ToDouble(loRow["prmm"]) * 60 + Convert.ToDouble(loRow["prss"])) + "^" + Convert.ToString(loRow["hhs"]) + "^");
+						loSw.WriteLine(tdTransactiondate.ToString("dd/MM/yyyy") + "^" + Convert.ToString(ldtBreakupdata.Rows[lnCount]["glsegid"]) + "^" + Convert.ToString(Convert.ToDouble(ldtBreakupdata.Rows[lnCount]["qnos"])) + "^" + (Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn1"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn2"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn3"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn4"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn5"]) || Convert.ToDecimal(loRow["prqns"]) > Convert.ToDecimal(loRow["qn6"]) || Convert.ToDecimal(loRow["prqn1st"]) > Convert.ToDecimal(loRow["qn1st"]) || Convert.ToDecimal(loRow["prqn2nd"]) > Convert.ToDecimal(loRow["qn2nd"]) || Convert.ToDecimal(loRow["prqn3rd"]) > Convert.ToDecimal(loRow["qn3rd"]) || Convert.ToDecimal(loRow["prqn4th"]) > Convert.ToDecimal(loRow["qn4th"]) || Convert.ToDecimal(loRow["prsnos1st"]) > Convert.ToDecimal(loRow["sn1st"]) || Convert.ToDecimal(loRow["prsnos2nd"]) > Convert.ToDecimal(loRow["sn2nd"]) || (Convert.ToDecimal(loRow["hh"]) * 3600 + Convert.ToDecimal(loRow["mm"]) * 60 + Convert.ToDecimal(loRow["ss"])) > Convert.ToDecimal(loRow["prhhs"]) || (Convert.ToDecimal(loRow["prhh"]) * 3600 + Convert.ToDecimal(loRow["prmm"]) * 60 + Convert.ToDecimal(loRow["prss"])) > Convert.ToDecimal(loRow["hhs"]) ? "" : "") + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn1"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn2"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn3"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn4"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn5"]) + "^" + Convert.ToString(loRow["prqns"]) + "^" + Convert.ToString(loRow["qn6"]) + "^" + Convert.ToString(loRow["prqn1st"]) + "^" + Convert.ToString(loRow["qn1st"]) + "^" + Convert.ToString(loRow["prqn2nd"]) + "^" + Convert.ToString(loRow["qn2nd"]) + "^" + Convert.ToString(loRow["prqn3rd"]) + "^" + Convert.ToString(loRow["qn3rd"]) + "^" + Convert.ToString(loRow["prqn4th"]) + "^" + Convert.ToString(loRow["qn4th"]) + "^" + Convert.ToString(loRow["prsnos1st"]) + "^" + Convert.ToString(loRow["sn1st"]) + "^" + Convert.ToString(loRow["prsnos2nd"]) + "^" + Convert.ToString(loRow["sn2nd"]) + "^" + Convert.ToString(Convert.ToDouble(loRow["hh"]) * 3600 + Convert.ToDouble(loRow["mm"]) * 60 + Convert.ToDouble(loRow["ss"])) + "^" + Convert.ToString(loRow["prhhs"]) + "^" + Convert.ToString(Convert.ToDouble(loRow["prhh"]) * 3600 + Convert.ToDouble(loRow["prmm"]) * 60 + Convert.ToDouble(loRow["prss"])) + "^" + Convert.ToString(loRow["hhs"]) + "^");
 					}
 				} //-Breakup for  loop ends
 				// The writer must be closed before upload so all buffered lines reach the file.
@@ -164,12 +164,12 @@ namespace globalmarginreporting
 				}
 				// The procedure runs inside a transaction so that both catch blocks can roll back
 				// its work.
-				logisticstranmgr = loLdcommon.gcConn.BeginTransaction();
+				loTransaction = loLdcommon.gcConn.BeginTransaction();
 				OracleCommand loCmd = new OracleCommand();
 				loCmd.CommandText = "PRO_XMLBASEDGMR";
 				loCmd.CommandType = CommandType.StoredProcedure;
 				loCmd.Connection = loLdcommon.gcConn;
-				loCmd.Transaction = logisticstranmgr;
+				loCmd.Transaction = loTransaction;
 
 				// The parameters are bound in the order the procedure declares them. The sizes are
 				// fixed-length Char widths.
@@ -181,12 +181,12 @@ namespace globalmarginreporting
 				loCmd.Parameters.Add(lcfileName).Value = lcFile;
 				var gcOracledmpdir = new OracleParameter("gcOracledmpdir", OracleDbType.Char, 100);
 				loCmd.Parameters.Add(gcOracledmpdir).Value = loLdcommon.gcOracledmpdir;
-				var lnRowsAffected = loCmd.ExecuteNonQuery();
-				logisticstranmgr.Commit();
+				loCmd.ExecuteNonQuery();
+				loTransaction.Commit();
 				loCmd.Parameters.Clear();
 				loCmd.Dispose();
-				logisticstranmgr.Dispose();
-				logisticstranmgr = null;
+				loTransaction.Dispose();
+				loTransaction = null;
 				loSw.Dispose();
 				loSw = null;
 				ldtEnvparameter.Dispose();
@@ -207,7 +207,7 @@ namespace globalmarginreporting
 				string DbExceptionInnerInfo = "Message:" + loOraex.ErrorCode.ToString() + "  " + loOraex.Message;
 				// A null transaction means the failure came before BeginTransaction, so there is
 				// nothing to roll back.
-				if (logisticstranmgr == null)
+				if (loTransaction == null)
 				{
 					// DON'T ROLLBACK
 				}
@@ -215,9 +215,9 @@ namespace globalmarginreporting
 				{
 					// Connection becomes null once the transaction has been committed or rolled
 					// back, so Rollback is only attempted on a live one.
-					if (logisticstranmgr.Connection != null)
+					if (loTransaction.Connection != null)
 					{
-						logisticstranmgr.Rollback();
+						loTransaction.Rollback();
 					}
 				}
 				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open) // CONNECTION STILL OPEN
@@ -250,15 +250,15 @@ namespace globalmarginreporting
 				{
 					loSw.Close();
 				}
-				if (logisticstranmgr == null)
+				if (loTransaction == null)
 				{
 					// DON'T ROLLBACK
 				}
 				else
 				{
-					if (logisticstranmgr.Connection != null)
+					if (loTransaction.Connection != null)
 					{
-						logisticstranmgr.Rollback();
+						loTransaction.Rollback();
 					}
 				}
 				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open) // CONNECTION STILL OPEN

@@ -51,7 +51,7 @@ namespace globalmarginreporting
             }
 
             StreamWriter loStreamwriter = null;
-            string gcSqlstmt = string.Empty;
+            string lcSql = string.Empty;
 
             try
             {
@@ -94,12 +94,12 @@ namespace globalmarginreporting
 
                 string btstexport = ptExportpath + "\\" + tcBtstexportfile;
 
-                gcSqlstmt = "Select  File_name, Is_excel, Padded_width  ";
-                gcSqlstmt += "from    Imp_master  ";
-                gcSqlstmt += "Where   File_header = 0 ";
-                gcSqlstmt += "ORDER BY Importnum ";
+                lcSql = "Select  File_name, Is_excel, Padded_width  ";
+                lcSql += "from    Imp_master  ";
+                lcSql += "Where   File_header = 0 ";
+                lcSql += "ORDER BY Importnum ";
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(gcSqlstmt, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // The table's columns come from this query (File_name, Is_excel, Padded_width).
                 // The row added below fills only the first two columns.
                 loLdcommon.moDataadapter.Fill(tblFilename);
@@ -134,7 +134,7 @@ namespace globalmarginreporting
 
                 // The trailer count is the table's row count, which equals lnFiletotrecs. With an
                 // empty XML table, only the header and "#EOF||Total No of records: 0" are written.
-                loStreamwriter.WriteLine("#EOF||Total No of records: " + Convert.ToString(loBtstdata.Rows.Count.ToString()));
+                loStreamwriter.WriteLine("#EOF||Total No of records: " + loBtstdata.Rows.Count.ToString());
 
                 // The writer must be closed before FileInfo and GetLastWriteTime read the file, so
                 // the logged size includes all buffered lines.
@@ -152,11 +152,11 @@ namespace globalmarginreporting
 		        loBtstdata?.Rows?.Clear();
 		        loBtstdata?.Dispose();
 		        loBtstdata = null;
-		        gcSqlstmt = null;
+		        lcSql = null;
             }
             catch (Exception loErr)
         {
-	        int lcLineNo = 0;
+	        int lnLineNo = 0;
 
 	        if (Regex.IsMatch(loErr.StackTrace, "line"))
 	        {
@@ -164,7 +164,7 @@ namespace globalmarginreporting
 		        {
 			        // A line number is taken from the text that follows the first "line" in the
 			        // stack trace, for the error message.
-			        int.TryParse(Regex.Match(loErr.StackTrace, @"line (\d+)").Groups[1].Value, out lcLineNo);
+			        int.TryParse(Regex.Match(loErr.StackTrace, @"line (\d+)").Groups[1].Value, out lnLineNo);
 		        }
 	        }
 
@@ -178,10 +178,10 @@ namespace globalmarginreporting
 
             loLdcommon.gcErrormessage = "Error   : " + loErr.Message + Environment.NewLine +
 				            "Source  : " + System.Reflection.MethodBase.GetCurrentMethod().Name +
-				            "  Line No: " + lcLineNo.ToString();
+				            "  Line No: " + lnLineNo.ToString();
 
 	        loLdcommon.WriteToErrorLog("Asian BTST Exports: File", loErr.StackTrace, loLdcommon.gcErrormessage,
-		        "", string.Empty, gcSqlstmt);
+		        "", string.Empty, lcSql);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
             }
@@ -203,7 +203,7 @@ namespace globalmarginreporting
         /// </summary>
         public bool Btstcalccloseout(string tcXmlfile, ldclasslibrary loLdcommon, DateTime tdTransactiondate)
         {
-            string gcSqlstmt = string.Empty;
+            string lcSql = string.Empty;
             OracleCommand loOraclecmd = loLdcommon.gcConn.CreateCommand();
             OracleTransaction objSqltrans = null;
             DataTable tblXmldata;
@@ -265,11 +265,11 @@ namespace globalmarginreporting
                loOraclecmd.CommandText = loOraclecmd.CommandText + " contractmgnt.contractsettlement.Btstclosingbalance(:PNFIRMNUMBER" +   ",TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy HH:mm:ss") + "')); end;";
 
                 loOraclecmd.Parameters?.Clear();
-                OracleParameter HBTLog = loOraclecmd.Parameters.Add(":PNFIRMNUMBER", loLdcommon.gcFirmnumber);
+                loOraclecmd.Parameters.Add(":PNFIRMNUMBER", loLdcommon.gcFirmnumber);
 
                 // This call runs in the same transaction as the row updates. A later failure rolls
                 // back its effects too.
-                int loRecords = loOraclecmd.ExecuteNonQuery();
+                loOraclecmd.ExecuteNonQuery();
 
                 ptFirmnumber = new List<string>();
                 ptTransactiondate = new List<string>();
@@ -306,22 +306,22 @@ namespace globalmarginreporting
                 loEffbalance = new OracleParameter("PNEFFBAL", OracleDbType.Double);
                 loCreditlimit = new OracleParameter("PNCREDITLIMIT", OracleDbType.Double);
 
-        gcSqlstmt = string.Empty;
-                gcSqlstmt = @"Begin Contractmgnt.contractsettlement";
-                gcSqlstmt = gcSqlstmt + ".Update_opening_ledger(:PNFIRMNUMBER" +
+        lcSql = string.Empty;
+                lcSql = @"Begin Contractmgnt.contractsettlement";
+                lcSql = lcSql + ".Update_opening_ledger(:PNFIRMNUMBER" +
                     ", :PCMEMBERACCNO" + ",TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy HH:mm:ss") + @"')";
-                gcSqlstmt += ", :PNMEMBERBALANCE" +
+                lcSql += ", :PNMEMBERBALANCE" +
                     ", :PNPOABALANCE " + ", :PNBROKERBALANCE" + ", :PNEFFBAL" + ", :PNCREDITLIMIT" + "); end;";
 
 
-                loOraclecmd.CommandText = gcSqlstmt;
+                loOraclecmd.CommandText = lcSql;
                 loOraclecmd.CommandType = CommandType.Text;
                 // Binding is by name, so the order the parameters are added does not have to match
                 // the placeholder order in the SQL text.
                 loOraclecmd.BindByName = true;
                 // Array binding runs the block once per array element. The count must match every
                 // array's length, or execution fails.
-                loOraclecmd.ArrayBindCount = Convert.ToInt32(ptFirmnumber.Count());
+                loOraclecmd.ArrayBindCount = ptFirmnumber.Count;
                 loFirm.Value = ptFirmnumber.ToArray();
                 loTransactiondate.Value = ptTransactiondate.ToArray();
                 loUpdatememberacno.Value = ptUpdatememberacno.ToArray();
@@ -343,7 +343,7 @@ namespace globalmarginreporting
                 OracleParameter tloEffbalance = loOraclecmd.Parameters.Add(loEffbalance);
                 OracleParameter tloCreditlimit = loOraclecmd.Parameters.Add(loCreditlimit);
 
-                int loRecs = loOraclecmd.ExecuteNonQuery();
+                loOraclecmd.ExecuteNonQuery();
 
                 // Committed only after both calls succeed, so the closing-balance call and every
                 // row update land together or not at all.
@@ -404,22 +404,22 @@ namespace globalmarginreporting
             }
             catch (Exception loErr)
             {
-                int lcLineNo = 0;
+                int lnLineNo = 0;
                 if (Regex.IsMatch(loErr.StackTrace, "line"))
                 {
                     if (Regex.Match(loErr.StackTrace, "line").Index > 0)
                     {
-                        int.TryParse(Regex.Match(loErr.StackTrace, @"line (\d+)").Groups[1].Value, out lcLineNo);
+                        int.TryParse(Regex.Match(loErr.StackTrace, @"line (\d+)").Groups[1].Value, out lnLineNo);
                     }
                 }
 
                 loLdcommon.gcErrormessage = "Error   : " + loErr.Message + Environment.NewLine +
                     "Source  : " + System.Reflection.MethodBase.GetCurrentMethod().Name +
-                    "  Line No: " + lcLineNo.ToString();
+                    "  Line No: " + lnLineNo.ToString();
 
                 loLdcommon.WriteToErrorLog("BTST Closing Balance Import: File", loErr.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber,
                     "",
-                    gcSqlstmt);
+                    lcSql);
 
                 // Rolls back only when the transaction still has a connection, meaning it was
                 // started and not already ended.

@@ -293,7 +293,7 @@ namespace globalmarginreporting
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // Fill leaves an already open connection open, which is why it is closed
                 // explicitly below.
-                var recordsRetreived = loLdcommon.moDataadapter.Fill(dt);
+                loLdcommon.moDataadapter.Fill(dt);
                 // gcErrormessage is overwritten on success as well, so an earlier error never
                 // survives a successful call.
                 loLdcommon.gcErrormessage = StringTable.ReadString(152056);

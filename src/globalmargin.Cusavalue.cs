@@ -34,7 +34,6 @@ namespace globalmarginreporting {
                 int lnNoofpoastockssgbonds;
                 string lcPoastrings;
                 int I;
-                int lnBenstocks;
                 string lcNsegsecpoastocks;
                 string lcExpFilterStop;
                 bool lpFirstrow;
@@ -72,7 +71,7 @@ namespace globalmarginreporting {
                 cSql = (cSql + (StringTable.Get(52566) + (loLdcommon.gcFirmnumber + "\'")));
                 cSql = (cSql + lcPoastrings);
                 loLdcommon.moDataadapter = new OracleDataAdapter(cSql, loLdcommon.gcConn);
-                lnBenstocks = loLdcommon.moDataadapter.Fill(loTable_);
+                loLdcommon.moDataadapter.Fill(loTable_);
                 lcNsegsecpoastocks = string.Empty;
                 for (I = 0; (I <= (loTable_.Rows.Count - 1)); I++) {
                     if ((lnNoofpoastockssgbonds == 0)) {
@@ -901,7 +900,7 @@ namespace globalmarginreporting {
                                     + (loLdcommon.gcUserid 
                                     + (StringTable.Get(164560) + (loLdcommon.gcPassword + StringTable.Get(164581))))))));
                 try  {
-                    int lnCount = loLdcommon.moDataadapter.Fill(loTable1_);
+                    loLdcommon.moDataadapter.Fill(loTable1_);
                 }
                 finally {
                     loDataadapter.Dispose();

@@ -128,7 +128,7 @@ namespace globalmarginreporting
                 {
                     // Fill opens and closes the adapter's connection itself, and an empty result
                     // leaves the table with its columns but no rows.
-                    int lnRowsAffected = loLdcommon.moDataadapter.Fill(ltbCuspapledge);
+                    loLdcommon.moDataadapter.Fill(ltbCuspapledge);
                 }
                 // Copy gives the caller a separate table, which is why the local one can be
                 // disposed straight after.

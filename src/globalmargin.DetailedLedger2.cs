@@ -39,8 +39,8 @@ namespace globalmarginreporting
 			try
 			{
 				DataTable loData = new DataTable();
-				string lcFinancialsortsring;
-				lcFinancialsortsring = loLdcommon.gcFinancialsorting.Trim() == "DATE" ? "TRX_DATE" : "TENDER";
+				string lcFinancialsort;
+				lcFinancialsort = loLdcommon.gcFinancialsorting.Trim() == "DATE" ? "TRX_DATE" : "TENDER";
 
 				//*GET TRANSACTIONS
 				lcSqlstring = "SELECT (CASE WHEN AMDOS_TYPE = 'S' THEN 'Profit & Loss' ELSE 'Balance Sheet' END) CATEGORY,";

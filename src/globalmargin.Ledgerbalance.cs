@@ -133,7 +133,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 lcSql = lcSql + lckeycondition;
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                int nR = loLdcommon.moDataadapter.Fill(loContape);
+                loLdcommon.moDataadapter.Fill(loContape);
 
                 string lcFutsegcode = string.Empty;
                 string lcOptsegcode = string.Empty;
@@ -932,7 +932,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                 // adapter that is also stored in moDataadapter.
                 using (OracleDataAdapter oda = loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, "Data Source=" +loLdcommon.gcSqlsource + ";User Id="+loLdcommon.gcUserid+ ";Password=" + loLdcommon.gcPassword + ";"))
                 {
-                    int dd = loLdcommon.moDataadapter.Fill(loGlobalmargin);
+                    loLdcommon.moDataadapter.Fill(loGlobalmargin);
                 }
                 //copy DataTable 
                 tblClfinance = loGlobalmargin.Copy();

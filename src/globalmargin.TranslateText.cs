@@ -11,7 +11,6 @@ namespace globalmarginreporting
         {
             try
             {
-                string functionReturnValue = null;
                 string key = null;
                 string keySource = null;
                 string keyCharSource = null;
@@ -56,15 +55,14 @@ namespace globalmarginreporting
                     key = key + newChar;
                 }
                 key = Microsoft.VisualBasic.Strings.StrConv(key, Microsoft.VisualBasic.VbStrConv.ProperCase, 0);
-                functionReturnValue = key;
-                return functionReturnValue;
+                return key;
             }
             catch (Exception fException)
             {
                 int lineNum = 0;
                 if (Regex.IsMatch(fException.StackTrace, EmbeddedResources.StringTable.ReadString(30175)))
                 {
-                    if (Microsoft.VisualBasic.Conversion.Val(Regex.Match(fException.StackTrace, EmbeddedResources.StringTable.ReadString(30175)).Index) > 0)
+                    if (Regex.Match(fException.StackTrace, EmbeddedResources.StringTable.ReadString(30175)).Index > 0)
                     {
                         int.TryParse(Regex.Match(fException.StackTrace.Substring(fException.StackTrace.IndexOf(EmbeddedResources.StringTable.ReadString(30186), 0) + 6), @"\d+").Value, out lineNum);
                     }

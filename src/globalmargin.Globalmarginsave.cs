@@ -173,14 +173,14 @@ namespace globalmarginreporting
 
 				// The parameters are bound in the order the procedure declares them. The sizes are
 				// fixed-length Char widths.
-				var gcFirmnumber = new OracleParameter("gcFirmnumber", OracleDbType.Char, 10);
-				loCmd.Parameters.Add(gcFirmnumber).Value = loLdcommon.gcFirmnumber;
-				var gcFinancialyear = new OracleParameter("gcFinancialyear", OracleDbType.Char, 9);
-				loCmd.Parameters.Add(gcFinancialyear).Value = loLdcommon.gcFinancialyear;
-				var lcfileName = new OracleParameter("lcfileName", OracleDbType.Char, 100);
-				loCmd.Parameters.Add(lcfileName).Value = lcFile;
-				var gcOracledmpdir = new OracleParameter("gcOracledmpdir", OracleDbType.Char, 100);
-				loCmd.Parameters.Add(gcOracledmpdir).Value = loLdcommon.gcOracledmpdir;
+				var loFirmnumber = new OracleParameter("gcFirmnumber", OracleDbType.Char, 10);
+				loCmd.Parameters.Add(loFirmnumber).Value = loLdcommon.gcFirmnumber;
+				var loFinancialyear = new OracleParameter("gcFinancialyear", OracleDbType.Char, 9);
+				loCmd.Parameters.Add(loFinancialyear).Value = loLdcommon.gcFinancialyear;
+				var loFilename = new OracleParameter("lcfileName", OracleDbType.Char, 100);
+				loCmd.Parameters.Add(loFilename).Value = lcFile;
+				var loOracledmpdir = new OracleParameter("gcOracledmpdir", OracleDbType.Char, 100);
+				loCmd.Parameters.Add(loOracledmpdir).Value = loLdcommon.gcOracledmpdir;
 				loCmd.ExecuteNonQuery();
 				loTransaction.Commit();
 				loCmd.Parameters.Clear();

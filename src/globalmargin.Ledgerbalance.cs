@@ -210,23 +210,23 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                
                
                 
-                bool check = true;
+                bool lpFirstrow = true;
                 // Builds an extra condition that is appended to the WHERE clause of each branch.
-                // Each contape row adds CommonCurcode='<commoncurcode>', and the check flag keeps OR off
+                // Each contape row adds CommonCurcode='<commoncurcode>', and the lpFirstrow flag keeps OR off
                 // the first term. For example, rows A and B give " AND ( CommonCurcode='A' OR
                 // CommonCurcode='B' )".
                 if (tnPersonalpoastocks == 1)
                 {
                     sb.Append(" AND (");
-                    check = true;
+                    lpFirstrow = true;
 
 
                     for (int k = 0; k <= loContape.Rows.Count - 1; k++)
                     {
-                        if (check == true)
+                        if (lpFirstrow == true)
                         {
                             sb.Append(" CommonCurcode='" + SqlText(Convert.ToString(loContape.Rows[k]["commoncurcode"])) + "' ");
-                            check = false;
+                            lpFirstrow = false;
                         }
                         else
                         {
@@ -234,7 +234,7 @@ int tnApplybouncedebit,DateTime tdMtmFinancedate,int tnIgnorespan,int tnPersonal
                         }
                     }
                     // With no contape rows no code matches.
-                    if (check == true)
+                    if (lpFirstrow == true)
                     {
                         sb.Append(" 1=0 ");
                     }
